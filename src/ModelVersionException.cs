@@ -1,0 +1,12 @@
+using System;
+
+/// <summary>
+/// Carries no message or data.
+/// </summary>
+public class ModelVersionException : Exception {
+
+	public ModelVersionException () {
+				
+	}
+	
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Plays the attached audio, then removes the object once it stops.
+/// </summary>
+public class PlaySoundThenOffSelf : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+		audio.Play();
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		if(!audio.isPlaying)
+		{
+			Destroy (gameObject);
+		}
+	}
+}
