@@ -42,10 +42,10 @@ public class AggressiveAutoplayer : Autoplayer
                 }
                 flag2 |= (current2.Type == ActionEffectType.Hurt);
                 flag3 |= (current2.Type == ActionEffectType.SpendCurrency);
-                if (current2.Type == ActionEffectType.Damage)
+                if (current2.Type == ActionEffectType.Hurt)
                 {
-                    // Sorting reads this table for every attack, so each Hurt action needs a
-                    // Damage effect. When several exist, the last one wins.
+                    // Sorting reads this table for every attack, keyed by its Hurt value. When
+                    // several exist, the last one wins.
                     this.powerTable[current] = current2.Value;
                 }
             }

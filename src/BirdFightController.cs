@@ -27,7 +27,7 @@ public class BirdFightController : MonoBehaviour {
 			if(bailAt.Value < Time.time) {
 				
 				// Failure whenever the man has no health, even if the bird is also down.
-				GameEvents.Singleton.LaunchNextGameEvent(manHeath.health == 0 ? FightResults.Failure : FightResults.Victory);
+				GameEvents.Singleton.LaunchNextGameEvent(manHeath.health == 0 ? FightResults.Failed : FightResults.Won);
 				
 				// Disabling stops the next event from being launched again.
 				enabled = false;

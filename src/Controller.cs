@@ -412,7 +412,7 @@ public class Controller
         {
             FightAction otherAction = other.currentAction.action;
             if (otherAction.RelationalRules.ContainsKey(action.tag))
-                if (otherAction.RelationalRules[action.tag] == RelRule.RejectAction)
+                if (otherAction.RelationalRules[action.tag] == RelationalRule.Preclude)
                     return false;
             if (otherAction.dualAction)
                 return false;

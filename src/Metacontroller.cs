@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AccessorSettingTable = System.Collections.Generic.Dictionary<ActionInstanceAccessor, float>;
 
 using UnityEngine;
 
@@ -299,8 +298,8 @@ public class Metacontroller : MonoBehaviour {
                     pmo.state = true;
                 }
                 FightResults result = model.gameState == GameStates.Win ?
-                     FightResults.PROTAGONIST_WIN
-                    : FightResults.PROTAGONIST_LOSE;
+                     FightResults.Won
+                    : FightResults.Failed;
 
                 GameEvents.Singleton.LaunchNextGameEvent(result);
                 // Disabled so the next event is launched only once.

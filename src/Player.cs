@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using Content;
 
 public class Fighter {
 	private float _health = 1f;
@@ -469,8 +468,6 @@ public class Model {
 		return retval;
 	}
 }
-
-public delegate void ChangedEventHandler(object sender, EventArgs e);
 
 /// <summary>
 /// ArrayList that raises Changed after Add, Clear and indexed set; other mutators such as Remove or

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using AccessorSettingTable = System.Collections.Generic.Dictionary<ActionInstanceAccessor, float>;
 using UnityEngine;
 
 
