@@ -176,9 +176,7 @@ public class SoundView
         {
             return;
         }
-        // This key is "Sound" with a capital S, a different key from the "sound" that soundOn
-        // uses.
-        if (PlayerPrefs.HasKey("Sound") && PlayerPrefs.GetInt("Sound") == 0)
+        if (!soundOn)
         {
 
             return;
