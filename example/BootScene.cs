@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// Scene 0 "Boot": a BootKit whose boot prefab holds the persistent objects, and DefaultSettings and
+// SetFramerate on their own objects. The prefab's clone ("BootComponents(Clone)") is kept across
+// loads; its children keep their names, so `click` reaches them:
+//   click Menu OnStoryModeTap | OnPauseButtonTap | OnItemStoreTap | OnAbout | OnMusicToggle
+//              | OnSoundToggle | OnResetTap | OnResetCancel
+//   click GlobalModel reset true|false     (the reset panel's hard and soft reset buttons)
+//   click ErrorMessage OnTapOK
+// StageSelector's Start leaves Boot at the end of the first frame, before BootKit's second
+// LateUpdate would bring back its waitForBoot objects, so BootKit holds none here.
+public static class BootScene {
+	public static void BuildBoot () {
+		GameObject prefab = Build.Asset(BootComponents);
+		Build.Add<BootKit>(Build.Obj("BootKit"), k => {
+			k.bootComponentsPrefab = prefab;
+			k.waitForBoot = new GameObject[0];
+		});
+		Build.Obj("DefaultSettings").AddComponent<DefaultSettings>();
+		Build.Add<SetFramerate>(Build.Obj("SetFramerate"), s => s.targetFramerate = 30);
+	}
+
+	/// <summary>The boot prefab. ContentModelLoader comes first so that it starts before GlobalModel.</summary>
+	static GameObject BootComponents () {
+		GameObject root = Build.Obj("BootComponents");
+		Transform r = root.transform;
+
+		GameObject loader = Build.Obj("ContentModelLoader", r);
+		Animation heroClips = Build.Anim(Build.Obj("HeroClips", loader.transform), Assets.HeroClipNames);
+		Animation enemyClips = Build.Anim(Build.Obj("EnemyClips", loader.transform), Assets.EnemyClipNames);
+		Build.Add<ContentModelLoader>(loader, c => {
+			c.AllAnimations = new List<Animation> { heroClips, enemyClips };
+			c.AllStages = new List<string> { "01 Dojo", "02 Forest" };
+		});
+
+		GameObject events = Build.Obj("GameEvents", r);
+		events.AddComponent<GameEvents>();
+		events.AddComponent<LoadingState>();
+		Build.Obj("GlobalModel", r).AddComponent<GlobalModel>();
+		Build.Add<PrefabProvider>(Build.Obj("PrefabProvider", r), p => {
+			p.heroTag = "hero";
+			p.heroTags = new List<string> { "hero", "veteran" };
+		});
+		Build.Add<StageSelector>(Build.Obj("StageSelector", r), s => s.defaultLevel = "Opening");
+		Build.Obj("SessionPreparer", r).AddComponent<SessionPreparer>();
+		Build.Add<MusicWidget>(Build.Obj("MusicWidget", r), m => {
+			m.standardStage = Assets.Sound("stageMusic");
+			m.standardFight = Assets.Sound("fightMusic");
+			m.standardOther = Assets.Sound("otherMusic");
+		});
+
+		GameObject loading = Build.Obj("LoadingScreen", r);
+		loading.AddComponent<LoadingScreen>();
+		Build.UICam("LoadingCamera", loading.transform, default(Vector3), 1f, false);
+
+		Build.Obj("EscapeHandler", r).AddComponent<EscapeHandler>();
+
+		GameObject error = Build.Obj("ErrorMessage", r);
+		GameObject errorPanel = Build.Obj("ErrorPanel", error.transform);
+		UILabel errorLabel = Build.Label("ErrorLabel", errorPanel.transform);
+		Build.Box(Build.Obj("ErrorOKButton", errorPanel.transform, new Vector3(0, -0.3f, 0)), new Vector3(0.4f, 0.15f, 0.1f));
+		Build.Add<ErrorMessage>(error, e => {
+			e.uiRoot = errorPanel;
+			e.label = errorLabel;
+		});
+
+		GameObject overlay = Build.Obj("CommonOverlayCamera", r);
+		overlay.AddComponent<CommonOverlayCamera>();
+		Build.UICam("OverlayCamera", overlay.transform);
+
+		GameObject listener = Build.Obj("SoleListener", r);
+		listener.AddComponent<AudioListener>();
+		listener.AddComponent<SoleListener>();
+
+		Build.Obj("OrientationStateSingleton", r).AddComponent<OrientationStateSingleton>();
+
+		BuildMenu(r);
+		return root;
+	}
+
+	/// <summary>
+	/// The pause menu. Buttons are blank objects with colliders; their NGUI messages go to the Menu
+	/// object (click Menu METHOD), the reset panel's two to GlobalModel (click GlobalModel reset true|false).
+	/// </summary>
+	static void BuildMenu (Transform parent) {
+		GameObject menuObject = Build.Obj("Menu", parent);
+		Transform m = menuObject.transform;
+		Camera menuCamera = Build.UICam("MenuCamera", m);
+		Transform pivot = Build.Obj("HidePivot", m).transform;
+
+		GameObject pauseButton = Button("PauseButton", pivot, new Vector3(0.9f, 0.85f, 0));
+		GameObject itemButton = Button("ItemButton", pivot, new Vector3(0.7f, 0.85f, 0));
+		GameObject menuRoot = Build.Obj("MenuRoot", pivot);
+		UILabel storyLabel = Build.Label("StoryModeLabel", Button("StoryButton", menuRoot.transform, new Vector3(0, 0.4f, 0)).transform);
+		UILabel musicLabel = Build.Label("MusicToggleLabel", Button("MusicButton", menuRoot.transform, new Vector3(0, 0.15f, 0)).transform);
+		UILabel soundLabel = Build.Label("SoundToggleLabel", Button("SoundButton", menuRoot.transform, new Vector3(0, -0.1f, 0)).transform);
+		Button("AboutButton", menuRoot.transform, new Vector3(0, -0.35f, 0));
+		GameObject resetButton = Button("ResetButton", pivot, new Vector3(0, -0.6f, 0));
+		GameObject resetPanel = Build.Obj("ResetPanel", pivot);
+		Button("ResetHardButton", resetPanel.transform, new Vector3(-0.3f, 0, 0));
+		Button("ResetSoftButton", resetPanel.transform, new Vector3(0.3f, 0, 0));
+		GameObject resetCancel = Button("ResetCancelButton", pivot, new Vector3(0, -0.3f, 0));
+
+		Build.Add<Menu>(menuObject, menu => {
+			menu.camera = menuCamera;
+			menu.hidePivot = pivot;
+			menu.menuRoot = menuRoot;
+			menu.pauseButton = pauseButton;
+			menu.itemButton = itemButton;
+			menu.resetButton = resetButton;
+			menu.resetCancel = resetCancel;
+			menu.resetPanel = resetPanel;
+			menu.musicToggleLabel = musicLabel;
+			menu.soundToggleLabel = soundLabel;
+			menu.storyModeLabel = storyLabel;
+		});
+	}
+
+	static GameObject Button (string name, Transform parent, Vector3 position) {
+		GameObject b = Build.Obj(name, parent, position);
+		Build.Box(b, new Vector3(0.4f, 0.15f, 0.1f));
+		return b;
+	}
+}

@@ -1,0 +1,89 @@
+using UnityEngine;
+
+// Scene 1 "Opening": the hero in the bamboo forest, the intro camera and a chain of three shots.
+// BambooForestIntro pauses the menu ("Begin"); once it is unpaused (click Menu OnStoryModeTap) it
+// queues the shot chain as a cutscene and then the first stage, "01 Dojo".
+//   IntroShot1  a wide shot drifting in on the hero; bamboo wind, the hero takes his stance
+//   IntroShot2  close on the hero; the place's name shows (a TextMessage), he powers up
+//   IntroShot3  high and still; a gong
+public static class OpeningScene {
+	public static void BuildOpening () {
+		Transform hero = Assets.Puppet("Hero", "Hero").transform;
+		Transform neck = View.FindChild(hero, "neck_000");
+		Transform ribs = View.FindChild(hero, "ribs");
+		Transform hips = View.FindChild(hero, "hips");
+		Animation heroAnimation = hero.GetComponent<Animation>();
+		TextMessage title = Build.Asset(() => TitleMessage("The Bamboo Forest"));
+
+		ViewNode shot3 = Shot("IntroShot3", new Vector3(0, 4f, 7f), null, hips, null, 50f, 0f);
+		Build.Add<PlaySound>(shot3.gameObject, s => {
+			s.clip = Assets.Sound("gong", 2.5f);
+			s.executionTime = 1.2f;
+		});
+
+		ViewNode shot2 = Shot("IntroShot2", new Vector3(2.5f, 1.6f, 3f), new Vector3(1.5f, 1.5f, 2f), neck, ribs, 40f, 30f);
+		shot2.next = shot3;
+		Build.Add<ShowTextMessage>(shot2.gameObject, s => {
+			s.prefab = title;
+			s.duration = 1.5f;
+			s.executionTime = 0.2f;
+		});
+		Build.Add<AnimationStart>(shot2.gameObject, a => {
+			a.Widget = heroAnimation;
+			a.Sequence = "powerUp";
+			a.executionTime = 1f;
+		});
+
+		ViewNode shot1 = Shot("IntroShot1", new Vector3(-4f, 2.5f, 9f), new Vector3(-2f, 1.8f, 5f), hips, neck, 30f, 45f);
+		shot1.next = shot2;
+		Build.Add<PlaySound>(shot1.gameObject, s => {
+			s.clip = Assets.Sound("bambooWind", 3f);
+			s.executionTime = 0.1f;
+		});
+		Build.Add<AnimationStart>(shot1.gameObject, a => {
+			a.Widget = heroAnimation;
+			a.Sequence = "idle";
+			a.fade = true;
+			a.fadeTime = 0.3f;
+			a.executionTime = 0.5f;
+		});
+
+		Camera introCamera = Build.Cam("IntroCamera", null, new Vector3(0, 1.6f, 6f), new Vector3(0, 1.3f, 0), 45f, "MainCamera", false);
+		BambooForestIntro intro = Build.Add<BambooForestIntro>(Build.Obj("BambooForestIntro"), b => {
+			b.firstNode = shot1;
+			b.hero = hero;
+			b.heroStartSequence = Assets.Clip("heroIntro", 3f);
+			b.firstLevel = "01 Dojo";
+			b.camera = introCamera;
+		});
+		intro.GetComponent<AnnexPuppet>().puppets = new Transform[] { hero };
+	}
+
+	/// <summary>
+	/// One shot: a camera (off until activated) moving from its start to the "to" mark when given,
+	/// looking from target1 towards target2, fov1 to fov2 (0: kept); 1.5 s of movement, 0.5 s held.
+	/// </summary>
+	static ViewNode Shot (string name, Vector3 from, Vector3? to, Transform target1, Transform target2, float fov1, float fov2) {
+		Camera cam = Build.Cam(name, null, from, target1.position, fov1, null, false);
+		Transform start = Build.Obj(name + "From", null, from).transform;
+		Transform end = to.HasValue ? Build.Obj(name + "To", null, to.Value).transform : null;
+		return Build.Add<ViewNode>(cam.gameObject, v => {
+			v.position1 = start;
+			v.position2 = end;
+			v.target1 = target1;
+			v.target2 = target2;
+			v.fov1 = fov1;
+			v.fov2 = fov2;
+			v.easingCurve = Build.Ease();
+			v.shiftDuration = 1.5f;
+			v.linger = 0.5f;
+		});
+	}
+
+	/// <summary>The TextMessage prefab: the message's child holds the TextMesh with its words.</summary>
+	static TextMessage TitleMessage (string words) {
+		GameObject root = Build.Obj("TitleMessage");
+		Build.Obj("Text", root.transform, new Vector3(0, 0.5f, 0)).AddComponent<TextMesh>().text = words;
+		return Build.Add<TextMessage>(root, t => t.duration = 3f);
+	}
+}
