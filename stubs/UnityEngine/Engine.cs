@@ -317,6 +317,7 @@ namespace UnityEngine
         internal static Object[] FindObjectsOfType(Type t)
         {
             List<Object> r = new List<Object>();
+            foreach (GameObject g in Objects()) if (g.selfActive && t.IsInstanceOfType(g)) r.Add(g);
             foreach (Component c in Components()) if (c.owner.selfActive && t.IsInstanceOfType(c)) r.Add(c);
             return r.ToArray();
         }
