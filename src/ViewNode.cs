@@ -92,9 +92,9 @@ public class ViewNode : SwappableReferences
 	
 	public void Deactivate()
 	{
-		// Before any activation there are no recorded times, so every EventScript is checked;
-		// afterwards only those still pending get their end-of-shot run.
-		IEnumerable<EventScript> itr = scriptTimes.Count == 0 ? GetComponents<EventScript>() as IEnumerable<EventScript> : scriptTimes.Keys;
+		// Before any activation every EventScript is checked; afterwards only those still pending
+		// get their end-of-shot run.
+		IEnumerable<EventScript> itr = !wasExplicitlyActivated ? GetComponents<EventScript>() as IEnumerable<EventScript> : scriptTimes.Keys;
 		foreach(EventScript scr in itr)
 		{
 			if(scr.executeOnEnd) scr.StartEvent();
