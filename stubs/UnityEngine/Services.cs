@@ -84,7 +84,7 @@ namespace UnityEngine
         public static bool isLoadingLevel { get { return Engine.loadingLevel; } }
         public static int loadedLevel { get { return Engine.loadedLevel; } }
         public static string loadedLevelName { get { return Engine.loadedLevelName; } }
-        public static string persistentDataPath { get { return Host.dataPath; } }
+        public static string persistentDataPath { get { Directory.CreateDirectory(Host.dataPath); return Host.dataPath; } }
         public static int targetFrameRate { get; set; }
 
         public static void LoadLevel(string name) { Engine.RequestLoad(name); }
