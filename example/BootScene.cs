@@ -65,9 +65,8 @@ public static class BootScene {
 			e.label = errorLabel;
 		});
 
-		GameObject overlay = Build.Obj("CommonOverlayCamera", r);
-		overlay.AddComponent<CommonOverlayCamera>();
-		Build.UICam("OverlayCamera", overlay.transform);
+		// CommonOverlayCamera.Singleton.camera is the camera on its own object (SpaceMapper, AspectWidener).
+		Build.UICam("CommonOverlayCamera", r).gameObject.AddComponent<CommonOverlayCamera>();
 
 		GameObject listener = Build.Obj("SoleListener", r);
 		listener.AddComponent<AudioListener>();

@@ -57,6 +57,8 @@ public static class OpeningScene {
 			b.camera = introCamera;
 		});
 		intro.GetComponent<AnnexPuppet>().puppets = new Transform[] { hero };
+		// No handlers: it only records "Opening" as the previous level, so the first stage can tell a new game from a reboot.
+		Build.Obj("IngressHandler").AddComponent<IngressHandler>();
 	}
 
 	/// <summary>
