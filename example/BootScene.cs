@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,6 +9,10 @@ using UnityEngine;
 //              | OnSoundToggle | OnResetTap | OnResetCancel
 //   click GlobalModel reset true|false     (the reset panel's hard and soft reset buttons)
 //   click ErrorMessage OnTapOK
+// "BootLines" (kept across loads) prints on change what the menu, the message panel and the music show:
+//   menu: hidden | menu: <parts shown: pause items root reset resetPanel cancel>
+//   message panel: shown|hidden
+//   music: <clips playing, each "rising"/"falling" while its volume moves> | music: off
 // StageSelector's Start leaves Boot at the end of the first frame, before BootKit's second
 // LateUpdate would bring back its waitForBoot objects, so BootKit holds none here.
 public static class BootScene {
@@ -19,6 +24,9 @@ public static class BootScene {
 		});
 		Build.Obj("DefaultSettings").AddComponent<DefaultSettings>();
 		Build.Add<SetFramerate>(Build.Obj("SetFramerate"), s => s.targetFramerate = 30);
+		GameObject lines = Build.Obj("BootLines");
+		lines.AddComponent<LinePrinter>().sources = new Func<string>[] { MenuLine, MessageLine, MusicLine };
+		UnityEngine.Object.DontDestroyOnLoad(lines);
 	}
 
 	/// <summary>The boot prefab. ContentModelLoader comes first so that it starts before GlobalModel.</summary>
@@ -100,7 +108,8 @@ public static class BootScene {
 		GameObject resetPanel = Build.Obj("ResetPanel", pivot);
 		Button("ResetHardButton", resetPanel.transform, new Vector3(-0.3f, 0, 0));
 		Button("ResetSoftButton", resetPanel.transform, new Vector3(0.3f, 0, 0));
-		GameObject resetCancel = Button("ResetCancelButton", pivot, new Vector3(0, -0.3f, 0));
+		// In the panel, so it shows and hides with it (Menu sets it on its own only when the pause changes).
+		GameObject resetCancel = Button("ResetCancelButton", resetPanel.transform, new Vector3(0, -0.3f, 0));
 
 		Build.Add<Menu>(menuObject, menu => {
 			menu.camera = menuCamera;
@@ -121,5 +130,49 @@ public static class BootScene {
 		GameObject b = Build.Obj(name, parent, position);
 		Build.Box(b, new Vector3(0.4f, 0.15f, 0.1f));
 		return b;
+	}
+
+	// ---- the printed lines ----
+
+	static string MenuLine () {
+		Menu m = Menu.singleton;
+		if (m == null) {
+			return "menu: -";
+		}
+		if (m.hidePivot.localPosition.sqrMagnitude > 0) {
+			return "menu: hidden";
+		}
+		GameObject[] parts = { m.pauseButton, m.itemButton, m.menuRoot, m.resetButton, m.resetPanel, m.resetCancel };
+		string[] words = { "pause", "items", "root", "reset", "resetPanel", "cancel" };
+		List<string> shown = new List<string>();
+		for (int i = 0; i < parts.Length; i++) {
+			if (parts[i].active) {
+				shown.Add(words[i]);
+			}
+		}
+		return "menu: " + string.Join(" ", shown);
+	}
+
+	static string MessageLine () {
+		return "message panel: " + (ErrorMessage.Singleton != null && ErrorMessage.Singleton.uiRoot.active ? "shown" : "hidden");
+	}
+
+	static readonly Dictionary<AudioSource, float> volumes = new Dictionary<AudioSource, float>();
+
+	/// <summary>The music sources playing, each marked rising or falling while its volume moves since the last frame.</summary>
+	static string MusicLine () {
+		if (MusicWidget.singleton == null) {
+			return "music: -";
+		}
+		List<string> playing = new List<string>();
+		foreach (AudioSource s in MusicWidget.singleton.GetComponentsInChildren<AudioSource>()) {
+			float before;
+			bool moved = volumes.TryGetValue(s, out before) && before != s.volume;
+			volumes[s] = s.volume;
+			if (s.isPlaying) {
+				playing.Add((s.clip != null ? s.clip.name : "-") + (moved ? (s.volume > before ? " rising" : " falling") : ""));
+			}
+		}
+		return "music: " + (playing.Count > 0 ? string.Join(", ", playing) : "off");
 	}
 }

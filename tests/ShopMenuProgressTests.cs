@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+/// <summary>
+/// Jobs 10-13 seen in runs of the example: the item shop; the menu, settings and About page; the
+/// music; saved progress across runs. Runs go to the shop from the opening (click Menu OnItemStoreTap).
+/// </summary>
+public class ShopMenuProgressTests {
+	/// <summary>A run of the example; steps are given as one string of words.</summary>
+	static List<string> Run (string data, string steps) {
+		return ExampleRun.Run(data, steps.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+	}
+
+	/// <summary>A new data folder whose points.dat holds the points and purchased points (test setup).</summary>
+	static string DataWithPoints (int points, int purchased) {
+		string d = ExampleRun.NewDataDir();
+		Directory.CreateDirectory(d);
+		File.WriteAllText(Path.Combine(d, "points.dat"), points + "\n" + purchased + "\n");
+		return d;
+	}
+
+	/// <summary>A line equal to the pattern; a '*' at its start or end lets the line go on there.</summary>
+	static bool Like (string line, string pattern) {
+		bool head = pattern.StartsWith("*"), tail = pattern.EndsWith("*");
+		string core = pattern.Trim('*');
+		return head && tail ? line.Contains(core) : head ? line.EndsWith(core) : tail ? line.StartsWith(core) : line == core;
+	}
+
+	/// <summary>Asserts lines like the patterns, in this order.</summary>
+	static void InOrder (List<string> lines, params string[] patterns) {
+		int at = -1;
+		foreach (string p in patterns) {
+			int found = lines.FindIndex(at + 1, l => Like(l, p));
+			Assert.True(found > at, "no line \"" + p + "\" after line " + at + ":\n" + string.Join("\n", lines));
+			at = found;
+		}
+	}
+
+	[Fact]
+	public void Job10ItemShopBuysSellsEquipsPractisesAndLeaves () {
+		TestWorld.Fresh();
+		List<string> lines = Run(DataWithPoints(1050, 0), "wait 1 click Menu OnItemStoreTap wait 0.3"
+			+ " click veteranPanel OnTapBuy wait 0.3 click shieldPanel OnTapBuy wait 0.3"
+			+ " click lifepotionPanel OnTapBuy wait 0.3 click lifepotionPanel OnTapSell wait 0.3"
+			+ " click lifepotionPanel OnTapPractice wait 0.3 swipe 200 240 600 240 wait 0.5 click StrokePanel Close wait 0.3"
+			+ " click lifepotionPanel OnTapPractice wait 0.3 swipe 400 300 400 100 wait 0.5 click StrokePanel Close wait 0.3"
+			+ " click PanelSwitch switchToEquipPanel wait 0.3 click heroPanel OnTapBuy wait 0.3"
+			+ " click heroPanel OnTapSell wait 0.3 click heroPanel OnTapSell wait 0.3"
+			+ " click veteranPanel OnTapEquip wait 0.3 click shieldPanel OnTapAnywhere wait 0.3"
+			+ " click GoldShopButton GoToGoldShop wait 0.3 key Escape wait 0.3"
+			+ " click Menu OnItemStoreTap wait 0.3 click PanelSwitch doneButton wait 0.3");
+		InOrder(lines, "scene: Item Shop",
+			"shop: item panel, points 1050: veteranPanel(buy) shieldPanel(buy) lifepotionPanel(buy sell practice) speedBoostPanel(buy) strengthBoostPanel(buy)",
+			"hero: Hero(Clone) hidden*",
+			// The veteran must be equipped: the hero is rebuilt as him; the shield hangs on the rebuilt hero.
+			"hero: Veteran(Clone) hidden*",
+			"shop: item panel, points 250: shieldPanel(buy) lifepotionPanel(buy sell practice) speedBoostPanel(buy) strengthBoostPanel(buy)",
+			"*with Shield(Clone) on swordContact",
+			// No buying at 0 points; a potion sells for 40 * 1 / 2.
+			"shop: item panel, points 0: lifepotionPanel(sell practice) speedBoostPanel() strengthBoostPanel()",
+			"shop: item panel, points 20: lifepotionPanel(sell practice) speedBoostPanel() strengthBoostPanel()",
+			"practice: hint strokeDown shown, previews hidden", "practice: hint hidden, previews shown",
+			"practice: hint strokeDown shown, previews hidden, FLASH", "practice: hint hidden, previews shown",
+			// A second (free) hero is equipped; of the always-have hero one stays unsold. The shield's theatric.
+			"hero: Veteran(Clone) shown*",
+			"shop: equip panel, points 20: heroPanel(buy equip) veteranPanel(sell equipped) shieldPanel(sell equip practice)",
+			"shop: equip panel, points 20: heroPanel(buy sell equipped) veteranPanel(sell equip) shieldPanel(sell equip practice)",
+			"hero: Hero(Clone) shown*",
+			"shop: equip panel, points 20: heroPanel(buy equipped) veteranPanel(sell equip) shieldPanel(sell equip practice)",
+			"shop: equip panel, points 20: heroPanel(buy equip) veteranPanel(sell equipped) shieldPanel(sell equip practice)",
+			"hero: Veteran(Clone) shown*", "*playing idle+block*",
+			"scene: Gold Shop", "scene: Opening", "scene: Item Shop", "scene: Opening", "end: scene Opening, points 20");
+		Assert.Single(lines.FindAll(l => l.EndsWith("FLASH"))); // the wrong stroke didn't flash
+	}
+
+	[Fact]
+	public void Job11MenuTogglesAndStoresSettingsShowsResetPanelMessagesAndAbout () {
+		TestWorld.Fresh();
+		string data = ExampleRun.NewDataDir();
+		List<string> lines = Run(data, "wait 1 click Menu OnMusicToggle click Menu OnSoundToggle wait 0.3"
+			+ " click Menu OnResetTap wait 0.3 click Menu OnResetCancel wait 0.3"
+			+ " key E wait 0.2 key E wait 0.2 click ErrorMessage OnTapOK wait 0.2 click ErrorMessage OnTapOK wait 0.2"
+			+ " click Menu OnAbout wait 0.3 click AboutPage OpendRate click AboutPage OpenFaceBook click AboutPage ReturnToGame wait 0.3");
+		InOrder(lines, "scene: Opening", "label StoryModeLabel: Begin",
+			"menu: root", // paused by the intro; no reset button in scene 1
+			"label MusicToggleLabel: Music: Off", "label SoundToggleLabel: Sound: Off",
+			"menu: root resetPanel cancel", "menu: root",
+			"label ErrorLabel: *", "message panel: shown", "label ErrorLabel: *", "message panel: hidden",
+			"scene: About", "menu: hidden", "open: https://example.com/rate", "open: https://example.com/page",
+			"scene: Opening", "label StoryModeLabel: Begin", "menu: root");
+
+		lines = Run(data, "wait 1");
+		InOrder(lines, "label SoundToggleLabel: Sound: Off", "label MusicToggleLabel: Music: Off", "music: off");
+	}
+
+	[Fact]
+	public void Job12MusicCrossFadesByEventAndFollowsItsToggle () {
+		TestWorld.Fresh();
+		List<string> lines = Run(null, "wait 1 click Menu OnStoryModeTap wait 2.5 click Menu OnMusicToggle wait 0.5 click Menu OnMusicToggle wait 2");
+		// The other source between events, the stage source in the intro cutscene; off, then on again.
+		InOrder(lines, "sound: otherMusic", "scene: Opening", "music: otherMusic",
+			"sound: stageMusic", "music: stageMusic rising, otherMusic falling", "music: stageMusic",
+			"music: off", "sound: stageMusic", "music: stageMusic rising", "music: stageMusic");
+	}
+
+	[Fact]
+	public void Job13ProgressIsSavedReadBackAndReset () {
+		TestWorld.Fresh();
+		string data = DataWithPoints(1000, 300);
+		// A fresh start: two free potions. The About event's launch saves what the shop spent.
+		List<string> lines = Run(data, "wait 1 click Menu OnItemStoreTap wait 0.3 click veteranPanel OnTapBuy wait 0.3"
+			+ " click lifepotionPanel OnTapSell wait 0.3 click Menu OnAbout wait 0.3");
+		InOrder(lines, "label PurchasedLabel: 2", "shop: item panel, points 1000: *", "shop: item panel, points 220: *",
+			"scene: About", "end: scene About, points 220");
+
+		lines = Run(data, "wait 1 click Menu OnItemStoreTap wait 0.3 click PanelSwitch switchToEquipPanel wait 0.3"
+			+ " click GlobalModel reset false wait 0.3 click GlobalModel reset true wait 0.3");
+		InOrder(lines, "shop: item panel, points 220: shieldPanel() lifepotionPanel(buy sell practice) speedBoostPanel(buy) strengthBoostPanel(buy)",
+			"hero: Veteran(Clone) hidden*",
+			"shop: equip panel, points 220: heroPanel(buy equip) veteranPanel(sell equipped)",
+			"shop: equip panel, points 300: *", // soft: the purchased points
+			"end: scene Item Shop, points 0");
+		Assert.DoesNotContain("label PurchasedLabel: 2", lines); // one potion left, no second freebies
+
+		lines = Run(data, "wait 1 click Menu OnItemStoreTap wait 0.3");
+		InOrder(lines, "shop: item panel, points 0: veteranPanel() shieldPanel() lifepotionPanel() speedBoostPanel() strengthBoostPanel()",
+			"hero: Hero(Clone) hidden*");
+	}
+}
