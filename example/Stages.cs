@@ -278,7 +278,7 @@ public static class Stages {
 
 	/// <summary>
 	/// What both stages hold: the puppets and their swapper, the fight configuration, the BattleKit with
-	/// its activator and positioner, standing, the sword, the foreground camera and the music.
+	/// its activator and positioner, standing, the sword, the foreground camera and the music (the stage's own track).
 	/// </summary>
 	static Stage Common (string enemyPrefab, string enemyTag, float difficulty, float enemyX) {
 		Stage s = new Stage();
@@ -317,7 +317,7 @@ public static class Stages {
 		foreground.gameObject.AddComponent<MatchingCamera>();
 
 		Build.Add<MusicConfiguration>(Build.Obj("MusicConfiguration"), m => {
-			m.stage = Assets.Sound("stageMusic");
+			m.stage = Assets.Sound(Application.loadedLevelName.Substring(3).ToLower() + "Music", 60f); // dojoMusic, forestMusic
 			m.fight = Assets.Sound("fightMusic");
 		});
 		return s;
