@@ -52,7 +52,8 @@ public static class BootScene {
 
 		GameObject loading = Build.Obj("LoadingScreen", r);
 		loading.AddComponent<LoadingScreen>();
-		Build.UICam("LoadingCamera", loading.transform, default(Vector3), 1f, false);
+		// The loading screen's camera: on while a level or a launched event loads (`view: LoadingCamera`).
+		Build.UICam("LoadingCamera", loading.transform, default(Vector3), 1f, false).gameObject.AddComponent<Readout>();
 
 		Build.Obj("EscapeHandler", r).AddComponent<EscapeHandler>();
 

@@ -2,7 +2,8 @@ using UnityEngine;
 
 // Scene 1 "Opening": the hero in the bamboo forest, the intro camera and a chain of three shots.
 // BambooForestIntro pauses the menu ("Begin"); once it is unpaused (click Menu OnStoryModeTap) it
-// queues the shot chain as a cutscene and then the first stage, "01 Dojo".
+// queues the shot chain as a cutscene and then the first stage, "01 Dojo". As in the stages, each camera
+// prints `view: <object>` when it comes on and the title `text: <words>` when it shows.
 //   IntroShot1  a wide shot drifting in on the hero; bamboo wind, the hero takes his stance
 //   IntroShot2  close on the hero; the place's name shows (a TextMessage), he powers up
 //   IntroShot3  high and still; a gong
@@ -49,6 +50,7 @@ public static class OpeningScene {
 		});
 
 		Camera introCamera = Build.Cam("IntroCamera", null, new Vector3(0, 1.6f, 6f), new Vector3(0, 1.3f, 0), 45f, "MainCamera", false);
+		introCamera.gameObject.AddComponent<Readout>();
 		BambooForestIntro intro = Build.Add<BambooForestIntro>(Build.Obj("BambooForestIntro"), b => {
 			b.firstNode = shot1;
 			b.hero = hero;
@@ -67,6 +69,7 @@ public static class OpeningScene {
 	/// </summary>
 	static ViewNode Shot (string name, Vector3 from, Vector3? to, Transform target1, Transform target2, float fov1, float fov2) {
 		Camera cam = Build.Cam(name, null, from, target1.position, fov1, null, false);
+		cam.gameObject.AddComponent<Readout>();
 		Transform start = Build.Obj(name + "From", null, from).transform;
 		Transform end = to.HasValue ? Build.Obj(name + "To", null, to.Value).transform : null;
 		return Build.Add<ViewNode>(cam.gameObject, v => {
@@ -85,7 +88,9 @@ public static class OpeningScene {
 	/// <summary>The TextMessage prefab: the message's child holds the TextMesh with its words.</summary>
 	static TextMessage TitleMessage (string words) {
 		GameObject root = Build.Obj("TitleMessage");
-		Build.Obj("Text", root.transform, new Vector3(0, 0.5f, 0)).AddComponent<TextMesh>().text = words;
+		GameObject text = Build.Obj("Text", root.transform, new Vector3(0, 0.5f, 0));
+		text.AddComponent<TextMesh>().text = words;
+		text.AddComponent<Readout>();
 		return Build.Add<TextMessage>(root, t => t.duration = 3f);
 	}
 }
