@@ -323,7 +323,7 @@ public class Controller
 					foreach (string expectedAction in this.model.currentTrainingStep.validActions)
 						specifiedException |= (chosen.tag == expectedAction);
 					trainingException = specifiedException;
-					if (!this.Live)
+					if (!this.Live && specifiedException)
 						this.Live = true;
 				} else if (this.isInTraining) {
 					trainingException = false;
