@@ -27,7 +27,7 @@ public class FightJobTests {
 
 	/// <summary>
 	/// Runs the example on the data folder (when null, a new one removed after), with the steps given as words;
-	/// without the points display's counting, which runs between the other lines.
+	/// without the points display's counting and the menu's and music's lines, which run between the others.
 	/// </summary>
 	static List<string> Run (string dir, string steps) {
 		string data = dir ?? ExampleRun.NewDataDir();
@@ -35,7 +35,7 @@ public class FightJobTests {
 		if (dir == null) {
 			Directory.Delete(data, true);
 		}
-		lines.RemoveAll(l => l.StartsWith("label PendingPoints:"));
+		lines.RemoveAll(l => l.StartsWith("label PendingPoints:") || l.StartsWith("music:") || l.StartsWith("menu:"));
 		return lines;
 	}
 
