@@ -156,7 +156,7 @@ public class ContentModelTests {
 	[Fact]
 	public void LoaderDropsWhatIsIncompleteAndFiguresInheritCommon () {
 		TestWorld.Fresh();
-		Host.resourcesFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		Host.resourcesFolder = TestWorld.NewDir();
 		Directory.CreateDirectory(Host.resourcesFolder);
 		File.WriteAllText(Path.Combine(Host.resourcesFolder, "Rules.xml"), @"<ContentModel version=""7"">
   <Currency tag=""coin"" displayName=""Coin"" cost=""5""/>

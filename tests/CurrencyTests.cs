@@ -24,7 +24,7 @@ public class CurrencyTests {
 	/// <summary>Loads ShopXml through the game's loader as the content model.</summary>
 	static void LoadShop () {
 		string shipped = Host.resourcesFolder;
-		Host.resourcesFolder = Path.Combine(Path.GetTempPath(), "game-tests-res-" + Guid.NewGuid().ToString("N"));
+		Host.resourcesFolder = TestWorld.NewDir();
 		Directory.CreateDirectory(Host.resourcesFolder);
 		File.WriteAllText(Path.Combine(Host.resourcesFolder, "Shop.xml"), ShopXml);
 		ContentModel.Singleton = new ContentModel();

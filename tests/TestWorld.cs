@@ -14,9 +14,21 @@ using UnityEngine;
 public static class TestWorld {
 	public static readonly List<string> Lines = new List<string>();
 
+	/// <summary>One folder for this test run's data folders, removed when the run ends.</summary>
+	public static readonly string Scratch = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+
+	static TestWorld () {
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Scratch, true);
+	}
+
+	/// <summary>A new folder path inside Scratch.</summary>
+	public static string NewDir () {
+		return Path.Combine(Scratch, Guid.NewGuid().ToString("N"));
+	}
+
 	public static void Fresh () {
 		Host.Reset();
-		Host.dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+		Host.dataPath = NewDir();
 		Lines.Clear();
 		Host.output = Lines.Add;
 		foreach (Type t in typeof(GameEvents).Assembly.GetTypes()) {
@@ -63,6 +75,6 @@ public static class ExampleRun {
 	}
 
 	public static string NewDataDir () {
-		return Path.Combine(Path.GetTempPath(), "game-example-" + Guid.NewGuid().ToString("N"));
+		return TestWorld.NewDir();
 	}
 }
