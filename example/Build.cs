@@ -13,6 +13,7 @@
 //   UILabel label = Build.Label("PointLabel", parent);              // an NGUI label on a new object
 //   AnimationCurve ease = Build.Ease();                             // a 0..1 curve, e.g. ViewNode.easingCurve
 //   GameObject prefab = Build.Asset(() => Build.Obj("Thing"));      // a prefab, not in the scene
+//   ViewNode shot = Build.Shot("Name", from, to, target1, target2, fov1, fov2); // a cutscene shot
 //
 // Assets.cs holds the shared placeholder assets: Assets.Clip, Assets.Sound, Assets.Get, Assets.Puppet.
 using System;
@@ -106,5 +107,27 @@ public static class Build {
 	/// <summary>A prefab: everything build makes is kept outside the scene.</summary>
 	public static T Asset<T> (Func<T> build) where T : UnityEngine.Object {
 		return Host.BuildAsset(build);
+	}
+
+	/// <summary>
+	/// One shot: a camera (off until activated) moving from its start to the "to" mark when given, looking from target1
+	/// towards target2 (none: wherever it is turned), fov1 to fov2 (0: kept); 1.5 s of movement, 0.5 s held.
+	/// </summary>
+	public static ViewNode Shot (string name, Vector3 from, Vector3? to, Transform target1, Transform target2, float fov1, float fov2) {
+		Camera cam = Cam(name, null, from, target1 != null ? target1.position : (Vector3?)null, fov1, null, false);
+		cam.gameObject.AddComponent<Readout>();
+		Transform start = Obj(name + " From", null, from).transform;
+		Transform end = to.HasValue ? Obj(name + " To", null, to.Value).transform : null;
+		return Add<ViewNode>(cam.gameObject, v => {
+			v.position1 = start;
+			v.position2 = end;
+			v.target1 = target1;
+			v.target2 = target2;
+			v.fov1 = fov1;
+			v.fov2 = fov2;
+			v.easingCurve = Ease();
+			v.shiftDuration = 1.5f;
+			v.linger = 0.5f;
+		});
 	}
 }

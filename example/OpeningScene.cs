@@ -16,13 +16,13 @@ public static class OpeningScene {
 		Animation heroAnimation = hero.GetComponent<Animation>();
 		TextMessage title = Build.Asset(() => TitleMessage("The Bamboo Forest"));
 
-		ViewNode shot3 = Shot("IntroShot3", new Vector3(0, 4f, 7f), null, hips, null, 50f, 0f);
+		ViewNode shot3 = Build.Shot("IntroShot3", new Vector3(0, 4f, 7f), null, hips, null, 50f, 0f);
 		Build.Add<PlaySound>(shot3.gameObject, s => {
 			s.clip = Assets.Sound("gong", 2.5f);
 			s.executionTime = 1.2f;
 		});
 
-		ViewNode shot2 = Shot("IntroShot2", new Vector3(2.5f, 1.6f, 3f), new Vector3(1.5f, 1.5f, 2f), neck, ribs, 40f, 30f);
+		ViewNode shot2 = Build.Shot("IntroShot2", new Vector3(2.5f, 1.6f, 3f), new Vector3(1.5f, 1.5f, 2f), neck, ribs, 40f, 30f);
 		shot2.next = shot3;
 		Build.Add<ShowTextMessage>(shot2.gameObject, s => {
 			s.prefab = title;
@@ -35,7 +35,7 @@ public static class OpeningScene {
 			a.executionTime = 1f;
 		});
 
-		ViewNode shot1 = Shot("IntroShot1", new Vector3(-4f, 2.5f, 9f), new Vector3(-2f, 1.8f, 5f), hips, neck, 30f, 45f);
+		ViewNode shot1 = Build.Shot("IntroShot1", new Vector3(-4f, 2.5f, 9f), new Vector3(-2f, 1.8f, 5f), hips, neck, 30f, 45f);
 		shot1.next = shot2;
 		Build.Add<PlaySound>(shot1.gameObject, s => {
 			s.clip = Assets.Sound("bambooWind", 3f);
@@ -61,28 +61,6 @@ public static class OpeningScene {
 		intro.GetComponent<AnnexPuppet>().puppets = new Transform[] { hero };
 		// No handlers: it only records "Opening" as the previous level, so the first stage can tell a new game from a reboot.
 		Build.Obj("IngressHandler").AddComponent<IngressHandler>();
-	}
-
-	/// <summary>
-	/// One shot: a camera (off until activated) moving from its start to the "to" mark when given,
-	/// looking from target1 towards target2, fov1 to fov2 (0: kept); 1.5 s of movement, 0.5 s held.
-	/// </summary>
-	static ViewNode Shot (string name, Vector3 from, Vector3? to, Transform target1, Transform target2, float fov1, float fov2) {
-		Camera cam = Build.Cam(name, null, from, target1.position, fov1, null, false);
-		cam.gameObject.AddComponent<Readout>();
-		Transform start = Build.Obj(name + "From", null, from).transform;
-		Transform end = to.HasValue ? Build.Obj(name + "To", null, to.Value).transform : null;
-		return Build.Add<ViewNode>(cam.gameObject, v => {
-			v.position1 = start;
-			v.position2 = end;
-			v.target1 = target1;
-			v.target2 = target2;
-			v.fov1 = fov1;
-			v.fov2 = fov2;
-			v.easingCurve = Build.Ease();
-			v.shiftDuration = 1.5f;
-			v.linger = 0.5f;
-		});
 	}
 
 	/// <summary>The TextMessage prefab: the message's child holds the TextMesh with its words.</summary>

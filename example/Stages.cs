@@ -61,13 +61,13 @@ public static class Stages {
 		dummy.AddComponent<InvisibleInFight>();
 
 		// Entry: a wide shot (gong, incense lit, the hero walks in), the trainer's challenge, then the bow.
-		ViewNode bow = Shot("DojoBow", new Vector3(0, 2f, -5f), new Vector3(0, 1.8f, -4f), s.hero, s.enemy, 40f, 35f);
+		ViewNode bow = Build.Shot("DojoBow", new Vector3(0, 2f, -5f), new Vector3(0, 1.8f, -4f), s.hero, s.enemy, 40f, 35f);
 		Script<AddChild>(bow, 0.3f, a => {
 			a.target = View.FindChild(s.hero, "hips");
 			a.prefab = Build.Asset(() => Dust());
 		});
 		Script<PlaySound>(bow, 1f, p => p.clip = Assets.Sound("bow", 0.8f));
-		ViewNode challenge = Shot("DojoChallenge", new Vector3(1.5f, 1.8f, -2.5f), null, View.FindChild(s.enemy, "neck_000"), null, 35f, 0f);
+		ViewNode challenge = Build.Shot("DojoChallenge", new Vector3(1.5f, 1.8f, -2.5f), null, View.FindChild(s.enemy, "neck_000"), null, 35f, 0f);
 		challenge.next = bow;
 		Script<AnimationStart>(challenge, 0.2f, a => {
 			a.Widget = s.enemy.animation;
@@ -77,7 +77,7 @@ public static class Stages {
 			t.prefab = Message("TrainerWords", "Trainer: Show me what you have learned.");
 			t.duration = 1.5f;
 		});
-		ViewNode wide = Shot("DojoWide", new Vector3(-9f, 5f, -9f), new Vector3(-6f, 4f, -7f), View.FindChild(s.hero, "hips"), View.FindChild(s.enemy, "hips"), 50f, 40f);
+		ViewNode wide = Build.Shot("DojoWide", new Vector3(-9f, 5f, -9f), new Vector3(-6f, 4f, -7f), View.FindChild(s.hero, "hips"), View.FindChild(s.enemy, "hips"), 50f, 40f);
 		wide.next = challenge;
 		Build.Add<AnnexPuppet>(wide.gameObject, a => a.puppets = new Transform[] { s.hero, s.enemy });
 		Script<PlaySound>(wide, 0.1f, p => p.clip = Assets.Sound("gong", 2.5f));
@@ -89,13 +89,13 @@ public static class Stages {
 
 		// Return (after any fight here): the training is over for good (Deleter), then a look at the forest path.
 		Transform exit = Exit("ExitToForest", new Vector3(5f, 2.5f, -5.2f), false, Load("02 Forest")).transform;
-		ViewNode gate = Shot("DojoGatePan", new Vector3(-4f, 3f, 2f), new Vector3(-2f, 3f, 0f), null, null, 45f, 0f);
+		ViewNode gate = Build.Shot("DojoGatePan", new Vector3(-4f, 3f, 2f), new Vector3(-2f, 3f, 0f), null, null, 45f, 0f);
 		Build.Add<TargetedCamera>(gate.gameObject, t => t.target = exit.gameObject);
 		Script<ShowTextMessage>(gate, 0.3f, t => {
 			t.prefab = Message("PathWords", "East lies the forest path.");
 			t.duration = 1.5f;
 		});
-		ViewNode back = Shot("DojoReturn", new Vector3(-6f, 2.5f, -4f), null, View.FindChild(s.hero, "neck_000"), null, 40f, 0f);
+		ViewNode back = Build.Shot("DojoReturn", new Vector3(-6f, 2.5f, -4f), null, View.FindChild(s.hero, "neck_000"), null, 40f, 0f);
 		back.next = gate;
 		Script<Deleter>(back, 0.1f, d => d.deletionQueue.Add(training));
 		Script<PlaySound>(back, 0.2f, p => p.clip = Assets.Sound("bow", 0.8f));
@@ -198,7 +198,7 @@ public static class Stages {
 		shrine.AddComponent<StateFilterVisibility>();
 
 		// Entry from the Dojo ("prefight": fight music): leaves fall, the mist lifts, a lantern drops, the brigand steps out.
-		ViewNode threat = Shot("ForestThreat", new Vector3(1.5f, 1.8f, -2.5f), null, View.FindChild(s.enemy, "neck_000"), null, 35f, 0f);
+		ViewNode threat = Build.Shot("ForestThreat", new Vector3(1.5f, 1.8f, -2.5f), null, View.FindChild(s.enemy, "neck_000"), null, 35f, 0f);
 		Script<AnimationStart>(threat, 0.2f, a => {
 			a.Widget = s.enemy.animation;
 			a.Sequence = "taunt";
@@ -209,7 +209,7 @@ public static class Stages {
 			t.prefab = Message("BrigandWords", "Brigand: Your gold or your life!");
 			t.duration = 1.5f;
 		});
-		ViewNode ambush = Shot("prefight ForestAmbush", new Vector3(-8f, 4f, -8f), new Vector3(-6f, 3f, -6f), View.FindChild(s.hero, "hips"), View.FindChild(s.enemy, "hips"), 50f, 40f);
+		ViewNode ambush = Build.Shot("prefight ForestAmbush", new Vector3(-8f, 4f, -8f), new Vector3(-6f, 3f, -6f), View.FindChild(s.hero, "hips"), View.FindChild(s.enemy, "hips"), 50f, 40f);
 		ambush.next = threat;
 		ParticleSystem leaves = Build.Obj("FallingLeaves", ambush.transform, new Vector3(0, 3f, 6f)).AddComponent<ParticleSystem>();
 		leaves.emissionRate = 200f;
@@ -235,13 +235,13 @@ public static class Stages {
 		});
 
 		// Return (any other way in): wind in the trees, then standing.
-		ViewNode back = Shot("ForestReturn", new Vector3(-6f, 2.5f, -4f), new Vector3(-5f, 2.5f, -3f), View.FindChild(s.hero, "neck_000"), null, 40f, 0f);
+		ViewNode back = Build.Shot("ForestReturn", new Vector3(-6f, 2.5f, -4f), new Vector3(-5f, 2.5f, -3f), View.FindChild(s.hero, "neck_000"), null, 40f, 0f);
 		Script<PlaySound>(back, 0.2f, p => p.clip = Assets.Sound("forestWind", 1.5f));
 
 		Ingress(s, Handler("01 Dojo", ambush, true, false), Handler("02 Forest", back, false, true));
 
 		// The rematch's victory: the fighters stay where the fight left them (DisableAnnexPostFight), then back to the stage.
-		ViewNode victory = Shot("ForestVictory", new Vector3(-2f, 2f, -4f), new Vector3(-1f, 2.5f, -3f), View.FindChild(s.hero, "neck_000"), null, 40f, 30f);
+		ViewNode victory = Build.Shot("ForestVictory", new Vector3(-2f, 2f, -4f), new Vector3(-1f, 2.5f, -3f), View.FindChild(s.hero, "neck_000"), null, 40f, 30f);
 		Build.Add<AnnexPuppet>(victory.gameObject, a => a.puppets = new Transform[] { s.hero, s.enemy });
 		victory.gameObject.AddComponent<DisableAnnexPostFight>();
 		Script<PlaySound>(victory, 0.1f, p => p.clip = Assets.Sound("fanfare", 1.5f));
@@ -256,13 +256,13 @@ public static class Stages {
 		Script<ReturnToMenu>(victory, 0f, r => r.executeOnEnd = true);
 
 		// The finale: the journey is over; a new round begins (New Game+, back to the opening).
-		ViewNode farewell = Shot("FinaleFarewell", new Vector3(0, 6f, -6f), new Vector3(0, 9f, -8f), s.hero, null, 50f, 60f);
+		ViewNode farewell = Build.Shot("FinaleFarewell", new Vector3(0, 6f, -6f), new Vector3(0, 9f, -8f), s.hero, null, 50f, 60f);
 		Script<ShowTextMessage>(farewell, 0.2f, t => {
 			t.prefab = Message("FinaleWords", "The forest is at peace. Your journey begins anew.");
 			t.duration = 1.5f;
 		});
 		Script<NewGamePlusser>(farewell, 0f, n => n.executeOnEnd = true);
-		ViewNode road = Shot("FinaleRoad", new Vector3(-6f, 2f, -2f), new Vector3(-4f, 2f, -1f), View.FindChild(s.hero, "hips"), null, 45f, 0f);
+		ViewNode road = Build.Shot("FinaleRoad", new Vector3(-6f, 2f, -2f), new Vector3(-4f, 2f, -1f), View.FindChild(s.hero, "hips"), null, 45f, 0f);
 		road.next = farewell;
 		Script<PlaySound>(road, 0.3f, p => p.clip = Assets.Sound("gong", 2.5f));
 
@@ -543,28 +543,6 @@ public static class Stages {
 	}
 
 	// ---- cutscenes ----
-
-	/// <summary>
-	/// One shot: a camera (off until activated) moving from its start to the "to" mark when given, looking from target1
-	/// towards target2 (none: wherever it is turned), fov1 to fov2 (0: kept); 1.5 s of movement, 0.5 s held.
-	/// </summary>
-	static ViewNode Shot (string name, Vector3 from, Vector3? to, Transform target1, Transform target2, float fov1, float fov2) {
-		Camera cam = Build.Cam(name, null, from, target1 != null ? target1.position : (Vector3?)null, fov1, null, false);
-		cam.gameObject.AddComponent<Readout>();
-		Transform start = Build.Obj(name + " From", null, from).transform;
-		Transform end = to.HasValue ? Build.Obj(name + " To", null, to.Value).transform : null;
-		return Build.Add<ViewNode>(cam.gameObject, v => {
-			v.position1 = start;
-			v.position2 = end;
-			v.target1 = target1;
-			v.target2 = target2;
-			v.fov1 = fov1;
-			v.fov2 = fov2;
-			v.easingCurve = Build.Ease();
-			v.shiftDuration = 1.5f;
-			v.linger = 0.5f;
-		});
-	}
 
 	/// <summary>An event script on the shot, run at executionTime seconds into it.</summary>
 	static T Script<T> (ViewNode shot, float executionTime, System.Action<T> set) where T : EventScript {
