@@ -26,23 +26,6 @@ public class ShopMenuProgressTests {
 		return d;
 	}
 
-	/// <summary>A line equal to the pattern; a '*' at its start or end lets the line go on there.</summary>
-	static bool Like (string line, string pattern) {
-		bool head = pattern.StartsWith("*"), tail = pattern.EndsWith("*");
-		string core = pattern.Trim('*');
-		return head && tail ? line.Contains(core) : head ? line.EndsWith(core) : tail ? line.StartsWith(core) : line == core;
-	}
-
-	/// <summary>Asserts lines like the patterns, in this order.</summary>
-	static void InOrder (List<string> lines, params string[] patterns) {
-		int at = -1;
-		foreach (string p in patterns) {
-			int found = lines.FindIndex(at + 1, l => Like(l, p));
-			Assert.True(found > at, "no line \"" + p + "\" after line " + at + ":\n" + string.Join("\n", lines));
-			at = found;
-		}
-	}
-
 	[Fact]
 	public void Job10ItemShopBuysSellsEquipsPractisesAndLeaves () {
 		TestWorld.Fresh();
@@ -59,7 +42,7 @@ public class ShopMenuProgressTests {
 			+ " click veteranPanel OnTapEquip wait 0.3 click shieldPanel OnTapAnywhere wait 0.3"
 			+ " click GoldShopButton GoToGoldShop wait 0.3 key Escape wait 8"
 			+ " click Menu OnItemStoreTap wait 0.3 click PanelSwitch doneButton wait 8");
-		InOrder(lines, "view: StandingCamera", "menu: pause items", "scene: Item Shop",
+		ExampleRun.InOrder(lines, "view: StandingCamera", "menu: pause items", "scene: Item Shop",
 			"shop: item panel, points 1050: veteranPanel(buy) shieldPanel(buy) lifepotionPanel(buy sell practice) speedBoostPanel(buy) strengthBoostPanel(buy)",
 			"hero: Hero(Clone) hidden*",
 			// The veteran must be equipped: the hero is rebuilt as him; the shield hangs on the rebuilt hero.
@@ -93,7 +76,7 @@ public class ShopMenuProgressTests {
 			+ " key E wait 0.2 key E wait 0.2 click ErrorMessage OnTapOK wait 0.2 click ErrorMessage OnTapOK wait 0.2"
 			+ " click Menu OnAbout wait 0.3 click AboutPage OpendRate click AboutPage OpenFaceBook click AboutPage ReturnToGame wait 0.3"
 			+ " click Menu OnStoryModeTap wait 8");
-		InOrder(lines, "scene: Opening", "label StoryModeLabel: Begin",
+		ExampleRun.InOrder(lines, "scene: Opening", "label StoryModeLabel: Begin",
 			"menu: root", // paused by the intro; no reset button in scene 1
 			"label MusicToggleLabel: Music: Off", "label SoundToggleLabel: Sound: Off",
 			"menu: root resetPanel cancel", "menu: root",
@@ -103,7 +86,7 @@ public class ShopMenuProgressTests {
 
 		// Hidden in the stage's cutscene, shown while standing; paused there it offers reset; hidden in a fight.
 		lines = Run(data, "wait 8 click Menu OnPauseButtonTap wait 0.3 click Menu OnStoryModeTap wait 0.3 down 275 240 up wait 3");
-		InOrder(lines, "label SoundToggleLabel: Sound: Off", "label MusicToggleLabel: Music: Off", "music: off",
+		ExampleRun.InOrder(lines, "label SoundToggleLabel: Sound: Off", "label MusicToggleLabel: Music: Off", "music: off",
 			"view: DojoReturn", "menu: hidden", "view: StandingCamera", "menu: pause items", "menu: root reset",
 			"menu: pause items", "label AnnounceLabel: Fight!", "menu: hidden");
 	}
@@ -115,19 +98,19 @@ public class ShopMenuProgressTests {
 		List<string> lines = Run(data, "wait 1 click Menu OnStoryModeTap wait 2.5 click Menu OnMusicToggle wait 0.5 click Menu OnMusicToggle wait 10");
 		// The other source between events, the stage source in the intro cutscene; off, then on again. A stage's
 		// own track once it has loaded; a fight, and a "prefight" cutscene (the Forest's ambush), cut to the fight's.
-		InOrder(lines, "sound: otherMusic", "scene: Opening", "music: otherMusic",
+		ExampleRun.InOrder(lines, "sound: otherMusic", "scene: Opening", "music: otherMusic",
 			"sound: stageMusic", "music: stageMusic rising, otherMusic falling", "music: stageMusic",
 			"music: off", "sound: stageMusic", "music: stageMusic rising", "music: stageMusic",
 			"scene: 01 Dojo", "sound: dojoMusic", "music: dojoMusic", "label AnnounceLabel: Fight!", "music: fightMusic");
 		Assert.DoesNotContain(lines, l => l.Contains("fightMusic rising"));
 
 		lines = Run(data, "wait 8 down 275 240 up wait 8" + Win + " wait 5 down 525 240 up wait 2");
-		InOrder(lines, "music: dojoMusic", "music: fightMusic", "view: StandingCamera", "music: dojoMusic",
+		ExampleRun.InOrder(lines, "music: dojoMusic", "music: fightMusic", "view: StandingCamera", "music: dojoMusic",
 			"scene: 02 Forest", "view: prefight ForestAmbush", "music: fightMusic"); // the run ends in the cutscene
 		Assert.DoesNotContain(lines, l => l.Contains("fightMusic rising"));
 
 		lines = Run(data, "wait 8 click Menu OnPauseButtonTap click Menu OnMusicToggle click Menu OnStoryModeTap down 275 240 up wait 3");
-		InOrder(lines, "scene: 02 Forest", "music: forestMusic*", "music: off", "label AnnounceLabel: Fight!");
+		ExampleRun.InOrder(lines, "scene: 02 Forest", "music: forestMusic*", "music: off", "label AnnounceLabel: Fight!");
 		Assert.DoesNotContain("sound: fightMusic", lines);
 	}
 
@@ -138,12 +121,12 @@ public class ShopMenuProgressTests {
 		// A fresh start: two free potions. The About event's launch saves what the shop spent.
 		List<string> lines = Run(data, "wait 1 click Menu OnItemStoreTap wait 0.3 click veteranPanel OnTapBuy wait 0.3"
 			+ " click lifepotionPanel OnTapSell wait 0.3 click Menu OnAbout wait 0.3");
-		InOrder(lines, "label PurchasedLabel: 2", "shop: item panel, points 1000: *", "shop: item panel, points 220: *",
+		ExampleRun.InOrder(lines, "label PurchasedLabel: 2", "shop: item panel, points 1000: *", "shop: item panel, points 220: *",
 			"scene: About", "end: scene About, points 220");
 
 		lines = Run(data, "wait 1 click Menu OnItemStoreTap wait 0.3 click PanelSwitch switchToEquipPanel wait 0.3"
 			+ " click GlobalModel reset false wait 0.3 click GlobalModel reset true wait 0.3");
-		InOrder(lines, "shop: item panel, points 220: shieldPanel() lifepotionPanel(buy sell practice) speedBoostPanel(buy) strengthBoostPanel(buy)",
+		ExampleRun.InOrder(lines, "shop: item panel, points 220: shieldPanel() lifepotionPanel(buy sell practice) speedBoostPanel(buy) strengthBoostPanel(buy)",
 			"hero: Veteran(Clone) hidden*",
 			"shop: equip panel, points 220: heroPanel(buy equip) veteranPanel(sell equipped)",
 			"shop: equip panel, points 300: *", // soft: the purchased points
@@ -151,24 +134,24 @@ public class ShopMenuProgressTests {
 		Assert.DoesNotContain("label PurchasedLabel: 2", lines); // one potion left, no second freebies
 
 		lines = Run(data, "wait 1 click Menu OnItemStoreTap wait 0.3");
-		InOrder(lines, "shop: item panel, points 0: veteranPanel() shieldPanel() lifepotionPanel() speedBoostPanel() strengthBoostPanel()",
+		ExampleRun.InOrder(lines, "shop: item panel, points 0: veteranPanel() shieldPanel() lifepotionPanel() speedBoostPanel() strengthBoostPanel()",
 			"hero: Hero(Clone) hidden*");
 
 		// Round 1: the sparring win (six seconds in) opens the Dojo's exit; the scroll and the gold are taken.
 		data = ExampleRun.NewDataDir();
 		Run(data, ToDojo);
 		lines = Run(data, "wait 8 down 275 240 up wait 8" + Win + " wait 5 down 275 344 up wait 1 down 400 344 up wait 1");
-		InOrder(lines, "*: hero - 0.86 | trainer - 0.01 | Ongoing | points 0", "label PointLabel: +16",
+		ExampleRun.InOrder(lines, "*: hero - 0.86 | trainer - 0.01 | Ongoing | points 0", "label PointLabel: +16",
 			"text: You found the trainer's scroll.", "text: You found 50 gold.", "end: scene 01 Dojo, points 66");
 		// Next run the points are read back and both flags last (the scroll stays taken); the Forest's gate, once its
 		// fight is won, plays the finale: New Game+, the opening.
 		lines = Run(data, "wait 8 down 275 344 up wait 1 down 525 240 up wait 8" + Win + Win + Win + " wait 12 down 400 157 up wait 6");
-		InOrder(lines, "scene: 02 Forest", "*RoundPending | points 66", "view: FinaleFarewell", "scene: Opening", "label StoryModeLabel: Begin+");
+		ExampleRun.InOrder(lines, "scene: 02 Forest", "*RoundPending | points 66", "view: FinaleFarewell", "scene: Opening", "label StoryModeLabel: Begin+");
 		Assert.DoesNotContain("text: You found the trainer's scroll.", lines);
 		// Round 2 (the iteration outlived DeleteAll, the gold's mark did not): a hit pays strength x (100 + 10000),
 		// gold 50 + 10000. Six seconds in, four jabs of 0.11 (strike skill +25; difficulty +1 paces them) have left
 		// the hero 0.55, where three of 0.05 left 0.86.
 		lines = Run(data, "wait 1 click Menu OnStoryModeTap wait 20" + Win + Win + Win + " wait 12 down 400 344 up wait 1");
-		InOrder(lines, "text: Round 2", "*: hero - 0.55 | trainer enemyJab 0.01*", "label PointLabel: +653", "text: You found 10050 gold.");
+		ExampleRun.InOrder(lines, "text: Round 2", "*: hero - 0.55 | trainer enemyJab 0.01*", "label PointLabel: +653", "text: You found 10050 gold.");
 	}
 }

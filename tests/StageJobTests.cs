@@ -28,26 +28,8 @@ public class StageJobTests {
 		+ Win3 + " wait 12 down 400 157 up wait 6 click Menu OnStoryModeTap wait 16 key Escape wait 8 down 400 344 up wait 1"
 		+ " key Escape click Menu OnAbout wait 1"));
 
-	/// <summary>A line equal to the pattern; a '*' at its start or end lets the line go on there.</summary>
-	static bool Like (string line, string pattern) {
-		bool head = pattern.StartsWith("*"), tail = pattern.EndsWith("*");
-		string core = pattern.Trim('*');
-		return head && tail ? line.Contains(core) : head ? line.EndsWith(core) : tail ? line.StartsWith(core) : line == core;
-	}
-
-	/// <summary>Asserts lines like the patterns, in this order; returns the index of the last.</summary>
-	static int InOrder (List<string> lines, params string[] patterns) {
-		int at = -1;
-		foreach (string p in patterns) {
-			int found = lines.FindIndex(at + 1, l => Like(l, p));
-			Assert.True(found > at, "no line \"" + p + "\" after line " + at + ":\n" + string.Join("\n", lines));
-			at = found;
-		}
-		return at;
-	}
-
 	static int Count (List<string> lines, string pattern) {
-		return lines.FindAll(l => Like(l, pattern)).Count;
+		return lines.FindAll(l => ExampleRun.Like(l, pattern)).Count;
 	}
 
 	[Fact]
@@ -56,7 +38,7 @@ public class StageJobTests {
 		string data = ExampleRun.NewDataDir();
 		List<string> lines = Run(data, "wait 1 click Menu OnStoryModeTap wait 8");
 		// GlobalModel looks for saved points once the content is loaded; no recorded stage: the opening.
-		InOrder(lines, "scene: Boot", "Points file not found.", "view: LoadingCamera", "scene: Opening",
+		ExampleRun.InOrder(lines, "scene: Boot", "Points file not found.", "view: LoadingCamera", "scene: Opening",
 			"label StoryModeLabel: Begin", "scene: 01 Dojo", "label StoryModeLabel: Continue");
 		Assert.Equal(1, Count(lines, "scene: Boot"));
 		string prefsFile = Path.Combine(data, "PlayerPrefs.txt");
@@ -69,7 +51,7 @@ public class StageJobTests {
 		File.WriteAllText(prefsFile, prefs.Replace("Difficulty\tint\t1", "Difficulty\tint\t3"));
 		File.WriteAllText(Path.Combine(data, "points.dat"), "120\n0\n");
 		lines = Run(data, "wait 1");
-		InOrder(lines, "scene: Boot", "scene: 01 Dojo", "end: scene 01 Dojo, points 120");
+		ExampleRun.InOrder(lines, "scene: Boot", "scene: 01 Dojo", "end: scene 01 Dojo, points 120");
 		Assert.DoesNotContain("scene: Opening", lines);
 		Assert.DoesNotContain("Points file not found.", lines);
 		Assert.Contains("Difficulty\tint\t3", File.ReadAllText(prefsFile));
@@ -79,10 +61,10 @@ public class StageJobTests {
 	public void Job2OpeningWaitsForBeginThenPlaysTheIntroAndLoadsTheFirstStage () {
 		TestWorld.Fresh();
 		List<string> lines = Run(null, "wait 6");
-		InOrder(lines, "scene: Opening", "label StoryModeLabel: Begin", "view: IntroCamera", "end: scene Opening, points 0");
+		ExampleRun.InOrder(lines, "scene: Opening", "label StoryModeLabel: Begin", "view: IntroCamera", "end: scene Opening, points 0");
 		Assert.DoesNotContain("view: IntroShot1", lines);
 
-		InOrder(journey.Value, "scene: Opening", "label StoryModeLabel: Begin", "view: IntroCamera",
+		ExampleRun.InOrder(journey.Value, "scene: Opening", "label StoryModeLabel: Begin", "view: IntroCamera",
 			"view: IntroShot1", "sound: bambooWind", "view: IntroShot2", "text: The Bamboo Forest", "view: IntroShot3", "sound: gong",
 			"scene: 01 Dojo",
 			// After New Game+ the story button reads Begin+.
@@ -93,7 +75,7 @@ public class StageJobTests {
 	public void Job3StagesChooseTheirEntryLaunchEachEventAndLoadBehindTheLoadingScreen () {
 		TestWorld.Fresh();
 		List<string> lines = journey.Value;
-		int forest = InOrder(lines,
+		int forest = ExampleRun.InOrder(lines,
 			// From the opening: the entry cutscene, then the fight; Escape takes it back to the stage, whose default
 			// handler gives the return cutscene and standing.
 			"scene: 01 Dojo", "label ContinueLabel: Fight", "view: DojoWide", "view: Main Camera",
@@ -104,7 +86,7 @@ public class StageJobTests {
 		// Escape in the entry cutscene did nothing.
 		Assert.Equal(4, Count(lines.GetRange(0, forest), "scene: 01 Dojo"));
 		// Entered from the Dojo: the ambush, then the fight; lost, back to the stage's return and standing.
-		InOrder(lines, "scene: 02 Forest", "label ContinueLabel: Fight", "view: prefight ForestAmbush", "view: Main Camera",
+		ExampleRun.InOrder(lines, "scene: 02 Forest", "label ContinueLabel: Fight", "view: prefight ForestAmbush", "view: Main Camera",
 			"*| Lose |*", "scene: 02 Forest", "label ContinueLabel: Done", "view: ForestReturn", "view: StandingCamera");
 		// Escape while standing quits: the last click opened no About page.
 		Assert.Equal(1, Count(lines, "scene: About"));
@@ -119,7 +101,7 @@ public class StageJobTests {
 	public void Job4CutsceneShotsFireTheirScriptsAndHandOverToTheNextEvent () {
 		TestWorld.Fresh();
 		List<string> lines = journey.Value;
-		InOrder(lines, "view: DojoWide", "sound: gong", "sound: windChimes", "view: DojoChallenge",
+		ExampleRun.InOrder(lines, "view: DojoWide", "sound: gong", "sound: windChimes", "view: DojoChallenge",
 			"text: Trainer: Show me what you have learned.", "view: DojoBow", "sound: bow", "view: Main Camera",
 			"text: Welcome to the dojo. Tap or swipe to begin.",
 			"view: DojoReturn", "sound: bow", "view: DojoGatePan", "text: East lies the forest path.", "view: StandingCamera",
@@ -137,10 +119,10 @@ public class StageJobTests {
 	public void Job9StandingExitsAndPickupsFollowTheirFilters () {
 		TestWorld.Fresh();
 		List<string> lines = journey.Value;
-		int won = InOrder(lines, "view: StandingCamera", "sound: coin", "text: You found 50 gold.", "sound: clink",
+		int won = ExampleRun.InOrder(lines, "view: StandingCamera", "sound: coin", "text: You found 50 gold.", "sound: clink",
 			"scene: About", "view: StandingCamera", "view: Main Camera", "*| Win |*");
 		// Once the trainer is beaten: the scroll, and the exit that was closed before.
-		InOrder(lines, "*| Win |*", "view: StandingCamera", "text: You found the trainer's scroll.", "scene: 02 Forest",
+		ExampleRun.InOrder(lines, "*| Win |*", "view: StandingCamera", "text: You found the trainer's scroll.", "scene: 02 Forest",
 			"*hero speedUp*", // the tonic picked up
 			"text: Round 2", "view: StandingCamera", "sound: coin", "text: You found 10050 gold."); // New Game+ scales gold
 		Assert.True(lines.FindIndex(l => l == "scene: 02 Forest") > won);

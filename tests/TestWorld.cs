@@ -77,4 +77,22 @@ public static class ExampleRun {
 	public static string NewDataDir () {
 		return TestWorld.NewDir();
 	}
+
+	/// <summary>A line equal to the pattern; a '*' at its start or end lets the line go on there.</summary>
+	public static bool Like (string line, string pattern) {
+		bool head = pattern.StartsWith("*"), tail = pattern.EndsWith("*");
+		string core = pattern.Trim('*');
+		return head && tail ? line.Contains(core) : head ? line.EndsWith(core) : tail ? line.StartsWith(core) : line == core;
+	}
+
+	/// <summary>Asserts lines like the patterns, in this order; returns the index of the last.</summary>
+	public static int InOrder (List<string> lines, params string[] patterns) {
+		int at = -1;
+		foreach (string p in patterns) {
+			int found = lines.FindIndex(at + 1, l => Like(l, p));
+			Xunit.Assert.True(found > at, "no line \"" + p + "\" after line " + at + ":\n" + string.Join("\n", lines));
+			at = found;
+		}
+		return at;
+	}
 }
