@@ -14,19 +14,22 @@ using UnityEngine;
 //   click GoldShopButton GoToGoldShop
 //   click StrokePanel Close                 (the practice hint; a stroke drawn with swipe/down/move/up)
 // Besides the labels it prints, on change: `shop: <panel>, points <n>: <tag>Panel(<buttons shown>) ...`,
-// `hero: <puppet> shown|hidden, playing <clips>, with <attachables>` and `practice: <hint shown>, <flash>`.
+// `hero: <puppet> shown|hidden, playing <clips>, with <attachables>`, `practice: <hint shown>, <flash>` and
+// `hero view: x <x> y <y> w <w> h <h>`: the hero camera's viewport, which its UIViewport fits between the equip
+// panel's HeroFrame corners as the shop's camera sees them.
 //
 // About: click AboutPage OpendRate | OpenFaceBook (print `open:` lines) | ReturnToGame.
 // Gold Shop: empty (the store is billing, not rebuilt); the Escape key (EscapeHandler) leaves it.
 //
 // birdFight: the man (BirdFighter) at the middle, the bird circling above and diving at him; a sideways swipe
 // punches, a downward one ducks; key "a" makes the bird dive now. It prints on change
-// `bird fight: bird <mode> <health> bar <fill> | man <clips> <health> bar <fill>`. 8 s after "Victory" or
+// `bird fight: bird <mode> <health> bar <fill> | man <clips> <health> bar <fill>`, and the bird's clips as
+// `bird clips <time>: <clips>`: an AnimationSpeedCurve slows the start of its dive. 8 s after "Victory" or
 // "Failure" BirdFightController launches the next event (none queued: back to the recorded stage).
 public static class Extras {
 	public static void BuildItemShop () {
 		Transform ui = Build.Obj("ShopUI").transform;
-		Build.UICam("ShopUICamera", ui);
+		Camera shopCamera = Build.UICam("ShopUICamera", ui);
 		Camera previews = Build.Cam("PreviewCamera", null, new Vector3(0.3f, 0, -5f), new Vector3(0.3f, 0, 0), 30f, "MainCamera");
 
 		// The hero on the equip panel, on HeroStand (updateHero puts each rebuilt puppet there). The toggles are his
@@ -36,6 +39,13 @@ public static class Extras {
 		Transform hero = Assets.Puppet("Hero", "HeroPuppet", stand).transform;
 		GameObject heroCamera = Build.Cam("HeroCamera", visualizer.transform, new Vector3(0, 1.5f, 4f), new Vector3(20f, 1.3f, 0), 40f).gameObject;
 		TargetedCamera aim = Build.Add<TargetedCamera>(heroCamera, t => t.target = View.FindChild(hero, "ribs").gameObject);
+		// The equip panel's frame for the hero: UIViewport fits his camera between its corners, as the shop's camera sees them.
+		Transform frame = Build.Obj("HeroFrame", ui).transform;
+		Build.Add<UIViewport>(heroCamera, v => {
+			v.sourceCamera = shopCamera;
+			v.topLeft = Build.Obj("HeroFrameTopLeft", frame, new Vector3(0.1f, 0.6f, 0)).transform;
+			v.bottomRight = Build.Obj("HeroFrameBottomRight", frame, new Vector3(0.9f, -0.4f, 0)).transform;
+		});
 		GameObject backdrop = Build.Obj("HeroBackdrop", visualizer.transform, new Vector3(0, 1f, -1f));
 		backdrop.AddComponent<Renderer>();
 		HeroVisualizer heroVisualizer = Build.Add<HeroVisualizer>(visualizer, h => {
@@ -87,7 +97,10 @@ public static class Extras {
 		strokePanel.panelSwitcher = panelSwitch;
 		Build.Add<GoToGoldStore>(Button("GoldShopButton", ui, new Vector3(0.4f, 0.8f, 0)));
 
-		Lines(() => ShopLine(panelSwitch), () => HeroLine(heroVisualizer), () => PracticeLine(strokePanel, flash.GetComponent<UISprite>()));
+		Camera heroView = heroCamera.camera;
+		Lines(() => ShopLine(panelSwitch), () => HeroLine(heroVisualizer), () => PracticeLine(strokePanel, flash.GetComponent<UISprite>()),
+			() => string.Format(CultureInfo.InvariantCulture, "hero view: x {0:0.00} y {1:0.00} w {2:0.00} h {3:0.00}",
+				heroView.rect.xMin, heroView.rect.yMin, heroView.rect.width, heroView.rect.height));
 	}
 
 	/// <summary>The item panel prefab: labels, buttons (shown or hidden by ItemPurchaser) and the preview's DisplayTarget.</summary>
@@ -179,6 +192,11 @@ public static class Extras {
 			b.diving = Assets.Clip("birdDive");
 			b.attackTarget = chest;
 		});
+		// Its dive starts slowly and speeds up: the clip (1 s) takes about 1.4 s.
+		Build.Add<AnimationSpeedCurve>(birdObject, c => {
+			c.trackedAnimation = Assets.Clip("birdDive");
+			c.speedCurve = new AnimationCurve((0f, 0.5f), (1f, 1f));
+		});
 		Build.Add<TurningFighter>(man, t => {
 			t.target = birdObject.transform;
 			t.speed = 0.5f;
@@ -222,6 +240,7 @@ public static class Extras {
 
 		Lines(() => "bird " + bird.mode + " " + birdHealth.health + " bar " + birdBar.fillAmount.ToString("0.0")
 			+ " | man " + Playing(manAnimation) + " " + manHealth.health + " bar " + manBar.fillAmount.ToString("0.0")).timedAs = "bird fight";
+		Lines(() => Playing(birdAnimation)).timedAs = "bird clips";
 	}
 
 	// ---- helpers ----

@@ -11,6 +11,9 @@ using UnityEngine;
 // jabbing before the last three), then the plain fight. The end of any fight reloads the stage (nothing more is queued),
 // whose return cutscene (it also deletes the training) leads to standing; so does a reboot into the stage. Entered from
 // the Dojo, the Forest plays its ambush cutscene ("prefight": fight music), then the fight.
+// Each training card carries a NotadukenMain: its glow (NotadukenVisual) follows the card and, once the card is gone,
+// stops emitting and removes itself (the game prints `Blink out`). The ambush's camera carries a Whoosher: as the
+// camera speeds up it plays a whoosh (`sound: whooshLow` or `whooshHigh`), not again while that plays.
 //
 // While standing, the StandingCamera looks along +x from (-9, 2.5, -1) (after it has eased in, a second after standing
 // starts). Clicks (`down X Y` then `up`) at these pixels hit (2-unit boxes, about +-30 pixels):
@@ -211,6 +214,13 @@ public static class Stages {
 		});
 		ViewNode ambush = Build.Shot("prefight ForestAmbush", new Vector3(-8f, 4f, -8f), new Vector3(-6f, 3f, -6f), View.FindChild(s.hero, "hips"), View.FindChild(s.enemy, "hips"), 50f, 40f);
 		ambush.next = threat;
+		// The camera's swoop whooshes as it speeds up.
+		ambush.gameObject.AddComponent<AudioSource>();
+		Build.Add<Whoosher>(ambush.gameObject, w => {
+			w.observedEntity = ambush.transform;
+			w.observeInWorldSpace = true;
+			w.clips = new AudioClip[] { Assets.Sound("whooshLow", 0.5f), Assets.Sound("whooshHigh", 0.5f) };
+		});
 		ParticleSystem leaves = Build.Obj("FallingLeaves", ambush.transform, new Vector3(0, 3f, 6f)).AddComponent<ParticleSystem>();
 		leaves.emissionRate = 200f;
 		leaves.gameObject.AddComponent<AbandonParent>();
@@ -578,7 +588,16 @@ public static class Stages {
 		text.AddComponent<TextMesh>().text = words;
 		text.AddComponent<Readout>();
 		Build.Obj("Backdrop", root.transform).AddComponent<AspectWidener>();
+		Build.Add<NotadukenMain>(root, n => n.EffectPrefab = Build.Asset(CardGlow));
 		return root;
+	}
+
+	/// <summary>A card's glow (NotadukenVisual): it follows the card, and once the card is gone it stops emitting and leaves.</summary>
+	static GameObject CardGlow () {
+		GameObject glow = Build.Obj("CardGlow");
+		Build.Add<ParticleEmitter>(glow, e => e.emit = true);
+		glow.AddComponent<NotadukenVisual>();
+		return glow;
 	}
 
 	/// <summary>A puff of dust, gone after a second.</summary>
