@@ -28,9 +28,9 @@ public class ActionFigure
 
     public ActionFigure() { }
     /// <summary>
-    /// Copies only blockers, valid actions, speeds and default levels. Tag, Face, PrefabTag,
-    /// DisplayName, currency defaults and current skill levels start fresh on the clone, so a
-    /// figure inheriting from "common" gets none of those from it.
+    /// Copies only blockers, valid actions, speeds, default levels and current skill levels. Tag,
+    /// Face, PrefabTag, DisplayName and currency defaults start fresh on the clone, so a figure
+    /// inheriting from "common" gets none of those from it.
     /// </summary>
     public ActionFigure Clone()
     {   // Manually implement copy constructor used by serializer.
@@ -41,6 +41,7 @@ public class ActionFigure
         clone.ValidActions = new List<FightAction>(ValidActions);
         clone.ActionSpeed = new Dictionary<FightAction,float>(ActionSpeed);
 		clone.DefaultLevels = new Dictionary<string,int>(DefaultLevels);
+		clone.SkillLevels = new Dictionary<string,int>(SkillLevels);
         
         return clone;
     }
@@ -113,14 +114,13 @@ public class ActionFigure
         return ret;
     }
     /// <summary>
-    /// The default is always recorded. The current level is seeded only if the skill has no level
-    /// yet, so raising a default later does not change a level that is already set.
+    /// The default is recorded and the current level set to it, so a figure's own default replaces
+    /// the level it inherited from "common".
     /// </summary>
     public void SetDefaultSkillLevel(string s, int figure)
     {
         DefaultLevels[s] = figure;
-		if (!SkillLevels.ContainsKey(s))
-			SkillLevels[s] = figure;
+		SkillLevels[s] = figure;
     }
     /// <summary>
     /// Only skills that already have a level are reset. A skill known only from DefaultLevels gains
@@ -463,10 +463,12 @@ public class ContentModel {
                 {
                     gesture.tag = tag;
                     gesture.action = action;
-                    // A missing or bad duration attribute sets that duration to 0, not the class
-                    // default, because TryParse writes 0 on failure.
-                    float.TryParse(easier, out gesture.longDuration);
-                    float.TryParse(harder, out gesture.shortDuration);
+                    // A missing or bad duration attribute keeps that duration's class default.
+                    float duration;
+                    if (float.TryParse(easier, out duration))
+                        gesture.longDuration = duration;
+                    if (float.TryParse(harder, out duration))
+                        gesture.shortDuration = duration;
                     parseSpecial = gesture;
                     tapSpecials.Add(parseSpecial);
                     action.gestureSequences.Add(gesture.gestureCode); // Special uppercase ts serial code.

@@ -168,11 +168,15 @@ public class ContentModelTests {
     <Effect Command=""Hurt"" When=""OnFulfill"" Value=""0.1""/>
   </Action>
   <Action Tag=""kick"" DisplayName=""Kick"" Animation=""kick""/>
+  <TapSpecial Tag=""kickTaps"" ActionTag=""kick""/>
   <ActionFigure Tag=""common"">
     <ValidAction Tag=""jab""/>
+    <SkillDefault SkillDomain=""chi"" Figure=""2""/>
+    <SkillDefault SkillDomain=""kick"" Figure=""2""/>
   </ActionFigure>
   <ActionFigure Tag=""heir"">
     <ValidAction Tag=""kick""/>
+    <SkillDefault SkillDomain=""kick"" Figure=""5""/>
     <CurrencyDefault CurrencyTag=""coin"" Figure=""5""/>
     <CurrencyDefault CurrencyTag=""coin"" Figure=""lots""/>
   </ActionFigure>
@@ -189,6 +193,11 @@ public class ContentModelTests {
 		Assert.Equal(0.1f, hurt.Value);
 		Assert.Equal(2, TestWorld.Lines.Count(l => l == "warning: Action effect not added in action Jab"));
 
+		// A tap special with no durations keeps the default windows.
+		TapSpecial taps = cm.getTapSpecialByTag("kickTaps");
+		Assert.Equal(0.33f, taps.longDuration);
+		Assert.Equal(0.2f, taps.shortDuration);
+
 		// A currency needs a cost or the unshoppable flag.
 		Assert.Equal(new[] { "coin", "guard" }, cm.currencies.Select(c => c.tag));
 
@@ -201,5 +210,9 @@ public class ContentModelTests {
 		Assert.Equal(new List<string> { "jab", "kick" }, Tags(heir.ValidActions));
 		Assert.Equal(new List<string> { "jab" }, Tags(cm.getActionFigureByTag("twin").ValidActions));
 		Assert.Empty(cm.getActionFigureByTag("loner").ValidActions);
+		// Skill levels too: an inherited one has its level, an own default replaces it.
+		Assert.Equal(2, cm.getActionFigureByTag("twin").GetSkillLevel("chi"));
+		Assert.Equal(2, heir.GetSkillLevel("chi"));
+		Assert.Equal(5, heir.GetSkillLevel("kick"));
 	}
 }
