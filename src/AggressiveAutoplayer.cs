@@ -168,7 +168,7 @@ public class AggressiveAutoplayer : Autoplayer
                 FightAction fightAction = null;
                 foreach (Blocker current in this.self.actionFigure.Blockers)
                 {
-                    if (current.Action == this.self.currentAction.action)
+                    if (this.self.currentAction != null && current.Action == this.self.currentAction.action)
                     {
                         fightAction = current.CounterAction;
                     }

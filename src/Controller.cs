@@ -582,20 +582,18 @@ public class Controller
             }
 			break;
 		case ActionEffectType.StartAction:
-			// Reassigns action, so the OnBlocked and priorActions steps below refer to the started
-			// action rather than the original.
-			action = contentModel.getActionByTag(effect.StringParameter);
-			if (action != null)
+			FightAction started = contentModel.getActionByTag(effect.StringParameter);
+			if (started != null)
 			{
 				bool possible = true;
-				if (action.precludedByItem != null)
-					possible &= !actor.currencies.checkCurrency(action.precludedByItem, 1);
-			    if (action.requiresItem != null)
-                    possible &= actor.currencies.checkCurrency(action.requiresItem, 1) == immediately;
+				if (started.precludedByItem != null)
+					possible &= !actor.currencies.checkCurrency(started.precludedByItem, 1);
+			    if (started.requiresItem != null)
+                    possible &= actor.currencies.checkCurrency(started.requiresItem, 1) == immediately;
 				if (possible)
-                    startAction(actor, opponent, action);
+                    startAction(actor, opponent, started);
 				else
-					UnityEngine.Debug.Log("Refused to start action "+action.tag);
+					UnityEngine.Debug.Log("Refused to start action "+started.tag);
 			}
 			else
 				Debug.LogWarning("Couldn't start action: "+effect.StringParameter+" (Not found)");
@@ -784,7 +782,7 @@ public class Controller
 
     public void ResetWins()
     {
-        foreach (Fighter fighter in model.wins.Keys)
+        foreach (Fighter fighter in new List<Fighter>(model.wins.Keys))
             model.wins[fighter] = 0;
     }
 

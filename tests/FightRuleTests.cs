@@ -88,6 +88,11 @@ public class FightRuleTests {
 		f.Start(f.foe, "enemyCrusher");
 		f.RunUntil(() => f.foe.currentAction.fulfilled);
 		Assert.Equal(1, f.hero.currencies.getCurrency("block"));
+
+		// An effect that starts an action the content does not know only warns.
+		var missing = new ActionEffect { Type = ActionEffectType.StartAction, StringParameter = "nosuch", protagonistMayPerform = true, Chance = 1f };
+		f.controller.executeActionEffect(f.hero, f.foe, new List<ActionEffect> { missing }, Fight.A("strike"), false);
+		Assert.Contains("warning: Couldn't start action: nosuch (Not found)", TestWorld.Lines);
 	}
 
 	[Fact]
@@ -248,6 +253,10 @@ public class FightRuleTests {
 		f.Start(f.hero, "strike");
 		f.Start(f.foe, "enemyBlock");
 		f.RunUntil(() => f.hero.currentAction.fulfilled);
+		ActionInstance guard = f.foe.currentAction;
+		f.foe.currentAction = null; // a guard already over: no counter, and no fault
+		ai.TakeAction();
+		f.foe.currentAction = guard;
 		ai.TakeAction();
 		Assert.Equal("enemyStrike", f.Foe);
 	}
