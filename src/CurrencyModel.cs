@@ -48,7 +48,8 @@ public class CurrencyModel{
 	}
 	
 	public CurrencyModel clone(){
-		CurrencyModel model = new CurrencyModel();
+		CurrencyModel model = new CurrencyModel(maskIsPredefined);
+		model.transient = transient;
 		foreach(KeyValuePair<string, int> kvp in this.model){
 			model.model[kvp.Key] = kvp.Value;
 		}
@@ -154,13 +155,14 @@ public class CurrencyModel{
 	/// </summary>
 	public void mergeWithDefault(CurrencyModel other){
 		foreach(KeyValuePair<string, int> kvp in other.model){
-			int current = getCurrency(kvp.Key);
-			if(kvp.Value > current){
+			// The stored count, also for an item the mask hides, so a default never raises it twice.
+			int current = model.ContainsKey(kvp.Key) ? model[kvp.Key] : 0;
+			CurrencyMetadata cm = ContentModel.Singleton.getCurrencyByTag(kvp.Key);
+			if(kvp.Value > current && cm != null){
 				grantCurrency(kvp.Key, kvp.Value - current);
 			}
 
 			if(kvp.Value > 0){
-				CurrencyMetadata cm = ContentModel.Singleton.getCurrencyByTag(kvp.Key);
 				if(cm == null){
 					Debug.LogWarning("Default currency given referred to unknown currency '" + kvp.Key + "'");
 				}else if(cm.equippable){
@@ -283,7 +285,8 @@ public class CurrencyModel{
 		bool success = mayAlterCurrency(s, i);
 		if(success){
 			_changed = true;
-			int curr = getCurrency(s);
+			// The stored count, also for an item the mask hides, so a grant adds to it.
+			int curr = model.ContainsKey(s) ? model[s] : 0;
 			model[s] = curr + i;
 		}
 		return success;

@@ -71,8 +71,10 @@ public class CurrencyTests {
 
 		m.equipList["heroes"] = "veteran";
 		Assert.Equal(0, m.getCurrency("veteran")); // the mask is a snapshot
+		m.grantCurrency("veteran", 1); // a grant adds to the hidden count
+		Assert.Equal(2, m.model["veteran"]);
 		m.equipMasked = true;
-		Assert.Equal(1, m.getCurrency("veteran"));
+		Assert.Equal(2, m.getCurrency("veteran"));
 		Assert.Equal(0, m.getCurrency("hero"));
 		m.equipMasked = false;
 
@@ -101,7 +103,10 @@ public class CurrencyTests {
 		CurrencyModel d = new CurrencyModel();
 		d.setCurrency("sword1", 1);
 		d.setCurrency("charm", 7);
+		d.setCurrency("dagger", 1); // unknown to the content: only a warning
 		m.mergeWithDefault(d);
+		Assert.Contains("warning: Default currency given referred to unknown currency 'dagger'", TestWorld.Lines);
+		Assert.False(m.model.ContainsKey("dagger"));
 		Assert.Equal(7, m.getCurrency("charm"));
 		Assert.Equal(1, m.getCurrency("sword1"));
 		Assert.Equal("sword3", m.equipList["blades"]);
