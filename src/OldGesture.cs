@@ -94,10 +94,6 @@ public class OldGesture : Gesture
         }
         List<Vector2> criticalPositions = new List<Vector2>();
         criticalPositions.Add(positions[0]);
-        if (positions.Count > 1)
-        {
-            criticalPositions.Add(positions[positions.Count - 1]);
-        }
         List<List<Vector2>> toHandle = new List<List<Vector2>>();
         toHandle.Add(positions);
         // Work queue of sub-strokes; each split pushes two halves that share the corner point.
@@ -198,10 +194,15 @@ public class OldGesture : Gesture
         float halfScreenHeight = Screen.height / 2;
         builder.Append(beginning.y > halfScreenHeight ? "H" : "L");
         // Critical points were found out of order; sorting by their index in the full stroke
-        // restores drawing order. A point that appears twice sorts by its first occurrence.
+        // restores drawing order. A point that appears twice sorts by its first occurrence, so the
+        // end point joins after the sort, also when the stroke returns to its start.
         _positionsForSorting = positions;
         criticalPositions.Sort(CompareVerticesByIndexInPositions);
         _positionsForSorting = null;
+        if (positions.Count > 1)
+        {
+            criticalPositions.Add(positions[positions.Count - 1]);
+        }
 
         for (int i = 1; i < criticalPositions.Count; i++)
         {

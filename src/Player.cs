@@ -78,12 +78,13 @@ public class Fighter {
 			transientSkillDeltas.Add(tsd);
 		}
 
-		// Locked actions whose tag is not found come back as null and are still added to the list.
+		// Locked actions whose tag is not found come back as null and are left out of the list.
 		_lockedActions.Clear();
 		int numActions = reader.ReadInt();
 		for (int actionNum = 0; actionNum < numActions; actionNum++) {
 			FightAction fa = reader.ReadFightAction();
-			_lockedActions.Add(fa);
+			if (fa != null)
+				_lockedActions.Add(fa);
 		}
 	}
 
@@ -682,6 +683,8 @@ public class NewGesture : Gesture {
 
 		List<Vector2> positions = positionsByFinger[fingerID];
 		if (positions.Count < 1) {
+			// A direction sent in this frame cleared the samples; the release still follows.
+			GestureHandlers(".", startedOnRight[fingerID]);
 			return;
 		}
 

@@ -63,6 +63,16 @@ public class GestureTests {
 			440, 260, 440, 250, 440, 240, 440, 230, 430, 230, 420, 230, 410, 230, 400, 230);
 		Assert.Equal(new[] { "N", "E", "S", "W", "." }, Sent());
 
+		// A direction seen in the frame the finger lifts is still followed by the release.
+		Drag(400, 240);
+		Assert.Equal(new[] { "T", "." }, Sent());
+		Host.mouseHeld = true;
+		Host.Frame();
+		Host.mouseHeld = false;
+		Host.mousePosition = new Vector3(400, 300, 0);
+		Host.Frame();
+		Assert.Equal(new[] { "N", "." }, Sent());
+
 		Drag(400, 100);
 		Assert.Equal(new[] { "T", "." }, Sent());
 		Drag(640, 240);                                    // a tap on a UI collider is no "T"

@@ -118,6 +118,12 @@ public class ModelStreamTests {
 		Assert.Null(next.protagonist.currentAction);
 		Assert.Same(foe.currentAction.action, next.antagonist.currentAction.action);
 
+		// A locked action the content does not know is left out on reading, so the fighter writes out again.
+		hero.lockAction(new FightAction { tag = "forgotten" });
+		Model old = Read(cm, Write(sent), Model.TimeCorrectionMode.SaveRestore);
+		Assert.Equal(new[] { cm.getActionByTag("flurry") }, old.protagonist.lockedActions);
+		Write(old);
+
 		// A stream of another model version is refused.
 		bytes[0]++;
 		Assert.Throws<ModelVersionException>(() => Read(cm, bytes, Model.TimeCorrectionMode.SaveRestore));
