@@ -101,10 +101,6 @@ public class InFightItemListPopulator : MonoBehaviour {
                 include &= sequence != null;
             }
             if (include) {
-                // Scroll length grows by one step per included item, even if its prefab turns out
-                // to be missing below.
-                totalAmountToScroll += Mathf.Abs(cursorStep.y);
-
                 Object itemPrefab = Resources.Load("Items/" + cm.tag);
                 if (itemPrefab != null) {
                     GameObject itemObject = (GameObject)Instantiate(itemPrefab);
@@ -121,8 +117,9 @@ public class InFightItemListPopulator : MonoBehaviour {
                     tp.offset = cursorStep / 2;
                     itemObject.transform.localScale = itemScale;
                     itemButton.transform.parent = itemParent;
-                    // The cursor only advances when a button is actually placed, so a missing
-                    // prefab leaves no gap.
+                    // The cursor and the scroll length only advance when a button is actually
+                    // placed, so a missing prefab leaves no gap.
+                    totalAmountToScroll += Mathf.Abs(cursorStep.y);
                     itemButton.transform.localPosition = cursor;
                     itemButton.transform.localScale = Vector3.one;
                     gesture.addButton(this.itemVisualizationCamera, itemButton.collider, sequence);

@@ -40,8 +40,12 @@ public class PersistentStateFilter : MonoBehaviour {
             }
         }
         set {
-            // Writes are ignored on read-only filters and on empty tags; this path assumes the tag
-            // has already been prepared.
+            if ( _stateTag == null ) {
+                // Resolved lazily, as in the getter, because state may be written before Start runs.
+                prepareStateTag();
+            }
+
+            // Writes are ignored on read-only filters and on empty tags.
             if ( !readOnly && _stateTag.Length > 0 ) {
                 PlayerPrefs.SetInt( _stateTag, value ? 1 : 0 );
 				// Keep the cache in step with PlayerPrefs so later reads see the new value.

@@ -32,7 +32,7 @@ public class Pickupable : MonoBehaviour {
             enabled = false;
         } else {
             // if player already found this in a prior screen visit...
-            if ( PlayerPrefs.GetInt( "gold " + Application.loadedLevelName + " " + transform.position.magnitude.ToString(), 0 ) == 1 ) {
+            if ( PlayerPrefs.GetInt( "gold " + Application.loadedLevelName + " " + transform.position.ToString(), 0 ) == 1 ) {
                 // ...destroy it
                 Destroy( gameObject );
             }
@@ -65,7 +65,7 @@ public class Pickupable : MonoBehaviour {
                         quantity = NewGamePlus.transformPoints(quantity);
                         // Marks the pickup as found, so Start removes it on later visits; other
                         // currencies are not marked this way.
-                        PlayerPrefs.SetInt( "gold " + Application.loadedLevelName + " " + transform.position.magnitude.ToString(), 1 );
+                        PlayerPrefs.SetInt( "gold " + Application.loadedLevelName + " " + transform.position.ToString(), 1 );
                         GlobalModel.singleton.points += quantity;
                         // Flushed right away so the gold survives a scene change or quit.
                         GlobalModel.singleton.flush();

@@ -244,6 +244,8 @@ public class StageFlowTests {
 			none = Obj("None");
 		});
 		Host.LoadFirstScene();
+		writer.state = true; // before its Start: the tag is prepared for the write
+		Assert.Equal(1, PlayerPrefs.GetInt("door"));
 		Host.Frame();
 
 		Assert.True(door.state);
