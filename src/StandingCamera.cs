@@ -29,6 +29,10 @@ public class StandingCamera : MonoBehaviour {
     }
 
     void updateTransform( Quaternion idealRotation ) {
+        // With no target yet there is nothing to follow; the camera keeps its pose until one is set.
+        if ( _target == null ) {
+            return;
+        }
         float snapOffset = 0.0f;
         if ( snapIn > 0.0f ) {
             // The offset falls from 1 to 1/36 as snapIn runs out, e.g. 0.25 at the halfway point.

@@ -220,6 +220,22 @@ public class StageFlowTests {
 	}
 
 	[Fact]
+	public void AStandingCameraEnabledWithoutATargetWaitsForOneThenStandsBehindIt () {
+		TestWorld.Fresh();
+		GameObject cam = Obj("StandingCamera");
+		cam.AddComponent<Camera>();
+		StandingCamera standing = cam.AddComponent<StandingCamera>();
+		Host.Run(0.2f);
+		Assert.DoesNotContain(TestWorld.Lines, l => l.StartsWith("exception"));
+
+		GameObject hero = Obj("Hero");
+		hero.transform.position = new Vector3(5, 0, 0);
+		standing.target = hero.transform;
+		Host.Run(1.5f); // eased in: 10 behind, 6 up, 3 to the right
+		Assert.True((new Vector3(8, 6, -10) - cam.transform.position).magnitude < 0.001f);
+	}
+
+	[Fact]
 	public void StateFiltersReadOnceWriteUnlessReadOnlyAndCombine () {
 		TestWorld.Fresh();
 		PersistentStateFilter.clearStateCache();
