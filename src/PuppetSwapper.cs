@@ -121,7 +121,7 @@ public class PuppetSwapper : MonoBehaviour
 			Transform t = queue[0];
 			// Direct children of a take no prefix because a's own path is empty; deeper nodes take
 			// their parent's path with a trailing slash.
-			string tparentpath = pathMap.ContainsKey(t.parent) ? pathMap[t.parent] : string.Empty;
+			string tparentpath = t.parent != null && pathMap.ContainsKey(t.parent) ? pathMap[t.parent] : string.Empty;
 			
 			foreach(Transform u in t)
 			{

@@ -178,7 +178,7 @@ public class StageFlowTests {
 		AnnexPuppet annex = null;
 		StandingController standing = null;
 		Host.RegisterScene("Stage", () => {
-			hero = Obj("Hero", Obj("Stage")); // swapPuppet reads the puppet's parent
+			hero = Obj("Hero", Obj("Stage"));
 			hero.AddComponent<Puppet>().Who = Puppet.IWho.Protagonist;
 			hero.AddComponent<Animation>().AddClip(new AnimationClip("idle", 1), "idle");
 			hero.transform.position = new Vector3(3, 0, 1);
@@ -217,6 +217,11 @@ public class StageFlowTests {
 		Assert.NotNull(b.animation.GetClip("idle"));
 		Host.Frame();
 		Assert.True(hero == null);
+
+		// The new figure is a root object; it is swapped in turn.
+		Transform c = PuppetSwapper.swapPuppet(b, model, true);
+		Assert.Same(c, shot.position1);
+		Assert.Same(c.FindChild("hips/ribs"), shot.target1);
 	}
 
 	[Fact]
