@@ -37,7 +37,5 @@ public class IceBlock : ModelObservingComponent {
         destroyAt = Time.time + dispersionParticles.duration;
         dispersionParticles.Play();
         persistentParticles.enableEmission = false;
-        // Disabling stops Update, so the destroyAt branch never runs after Disperse.
-        enabled = false;
     }
 }

@@ -253,6 +253,24 @@ public class FightRuleTests {
 	}
 
 	[Fact]
+	public void TheIceBlockIsGoneOnceItsDispersalHasPlayed () {
+		TestWorld.Fresh();
+		GameObject ice = new GameObject();
+		Renderer look = ice.AddComponent<Renderer>();
+		IceBlock block = ice.AddComponent<IceBlock>();
+		block.dispersionParticles = new GameObject().AddComponent<ParticleSystem>();
+		block.dispersionParticles.duration = 1f;
+		block.persistentParticles = new GameObject().AddComponent<ParticleSystem>();
+		Host.Frame();
+		Host.PressKeys("I"); // disperses at once
+		Host.Run(0.5f);
+		Assert.False(look.enabled);
+		Assert.False(ice == null);
+		Host.Run(0.6f);
+		Assert.True(ice == null);
+	}
+
+	[Fact]
 	public void AHitIsPaidOnceAtTheNewGamePlusRate () {
 		TestWorld.Fresh();
 		PlayerPrefs.SetInt("GameIteration", 1);
