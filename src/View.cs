@@ -283,9 +283,9 @@ public class View {
 						// keeps its clip and gets no default animation queued after it.
 						if(!extra.NoQueue && fighter.currentAction.action.completionTime != float.PositiveInfinity) {
 							if(extra.FadeOut)
-								t.animation.CrossFadeQueued(ContentModel.Singleton.stringFigures["DefaultAnimation"],extra.FadeTime, QueueMode.PlayNow);
+								t.animation.CrossFadeQueued(ContentModel.Singleton.stringFigures["DefaultAnimation"],extra.FadeTime, QueueMode.CompleteOthers);
 							else
-								t.animation.PlayQueued(ContentModel.Singleton.stringFigures["DefaultAnimation"], QueueMode.PlayNow);
+								t.animation.PlayQueued(ContentModel.Singleton.stringFigures["DefaultAnimation"], QueueMode.CompleteOthers);
 						}
 					}
 				}	

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>
 /// Fight rules, driven through the game's Controller, Model, autoplayers and PointAwarder joined
-/// as Metacontroller joins them, on the shipped content.
+/// as Metacontroller joins them, on the shipped content; and two parts that show them, the view's
+/// clips and the ice block.
 /// </summary>
 public class FightRuleTests {
 	// Clip lengths of the shipped animations; Metacontroller reads them from the view.
@@ -250,6 +253,28 @@ public class FightRuleTests {
 		f.RunUntil(() => f.hero.currentAction.fulfilled);
 		ai.TakeAction();
 		Assert.Equal("enemyStrike", f.Foe);
+	}
+
+	[Fact]
+	public void AnActionsClipPlaysOutBeforeTheDefaultClip () {
+		TestWorld.Fresh();
+		ContentModel cm = TestWorld.LoadContent();
+		cm.allAnimations.Add(new AnimationClip("idle", 2f));
+		cm.allAnimations.Add(new AnimationClip("strike", .8f));
+		PuppetSwapper.protagonist = new GameObject().transform;
+		PuppetSwapper.antagonist = new GameObject().transform;
+		var model = new Model();
+		model.protagonist = new Fighter();
+		model.antagonist = new Fighter();
+		var view = new View(model, cm, new GameObject().transform);
+		Animation anim = PuppetSwapper.protagonist.animation;
+		Func<string> playing = () => string.Join("+", anim.Cast<AnimationState>().Where(s => s.enabled).Select(s => s.name));
+
+		model.protagonist.currentAction = new ActionInstance(Fight.A("strike"));
+		typeof(View).GetMethod("UpdateFighter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { model.protagonist, model.antagonist });
+		Assert.Equal("strike", playing());
+		Host.Run(1f);
+		Assert.Equal("idle", playing());
 	}
 
 	[Fact]
