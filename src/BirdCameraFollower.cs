@@ -91,7 +91,7 @@ public class BirdCameraFollower : MonoBehaviour {
 			position.z = Mathf.SmoothDamp(position.z,battleViewPosition.z,ref deltaPosition.z,transitionSpeed);
 		}
 		
-		_transform.localPosition = position;
+		_transform.position = position;
 		
 		_transform.forward = forward;
 		

@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// Job 14's rules, in process: damage through the stand-in's trigger overlaps, the bird's reaction
-/// to it, and the fight's result passed to GameEvents.
+/// to it, the camera's place, and the fight's result passed to GameEvents.
 /// </summary>
 public class BirdFightTests {
 	static readonly Vector3 Away = new Vector3(0, -100, 0);
@@ -89,6 +89,23 @@ public class BirdFightTests {
 		Strike(fist, body);
 		Assert.Equal(0, body.health);
 		Assert.Equal(Bird.BirdMode.Fail, bird.mode);
+	}
+
+	[Fact]
+	public void TheBirdCameraSitsAcrossTheZeroPointFromTheBirdAlsoUnderAMovedParent () {
+		TestWorld.Fresh();
+		GameObject rig = new GameObject();
+		rig.transform.position = new Vector3(0, 0, 5);
+		GameObject cam = new GameObject();
+		cam.transform.parent = rig.transform;
+		BirdCameraFollower follower = cam.AddComponent<BirdCameraFollower>();
+		follower.bird = new GameObject().transform;
+		follower.bird.position = new Vector3(0, 0, 15);
+		follower.birdHealth = Hurtable(1, Away);
+		follower.manHealth = Hurtable(0, Away);
+		Host.Frame();
+		// The zero point is the parent's origin, (0, 0, 5): 10 back from it, 2 to the right.
+		Assert.True((new Vector3(2, 0, -5) - cam.transform.position).magnitude < 0.001f);
 	}
 
 	/// <summary>
