@@ -43,8 +43,8 @@ public class SmoothTracker : SwappableReferences {
 	
 	void Update() {
 		// Needs target to be non-null by the first Update; a swap to null would throw here.
-		Matrix4x4 transformToLocal = target.worldToLocalMatrix;
-		Vector3 transformedOffset = target.position + transformToLocal.MultiplyVector(relativeOffset);	
+		Matrix4x4 transformToWorld = target.localToWorldMatrix;
+		Vector3 transformedOffset = target.position + transformToWorld.MultiplyVector(relativeOffset);	
 		Vector3 desired = transformedOffset + offset;
 		
 		// Compares squared lengths to avoid a square root; with snapDistance 3, a gap over 3 units

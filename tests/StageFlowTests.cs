@@ -2,7 +2,8 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// Rules of the stage flow: GameEvents, IngressHandler, ViewNode chains, puppet swaps, state filters.
+/// Rules of the stage flow: GameEvents, IngressHandler, ViewNode chains, puppet swaps, the standing camera, a
+/// SmoothTracker, state filters.
 public class StageFlowTests {
 	static GameObject Obj (string name, GameObject parent = null) {
 		GameObject g = new GameObject();
@@ -238,6 +239,19 @@ public class StageFlowTests {
 		standing.target = hero.transform;
 		Host.Run(1.5f); // eased in: 10 behind, 6 up, 3 to the right
 		Assert.True((new Vector3(8, 6, -10) - cam.transform.position).magnitude < 0.001f);
+	}
+
+	[Fact]
+	public void ASmoothTrackerKeepsItsRelativeOffsetTurnedWithItsTarget () {
+		TestWorld.Fresh();
+		GameObject hand = Obj("Hand");
+		hand.transform.position = new Vector3(1, 0, 0);
+		hand.transform.rotation = Quaternion.Euler(0, 90, 0); // facing +x
+		SmoothTracker sword = Obj("Sword").AddComponent<SmoothTracker>();
+		sword.target = hand.transform;
+		sword.relativeOffset = new Vector3(0, 0, 4); // 4 ahead of the hand
+		Host.Frame(); // over 3 away: snaps
+		Assert.True((new Vector3(5, 0, 0) - sword.transform.position).magnitude < 0.001f);
 	}
 
 	[Fact]
