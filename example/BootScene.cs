@@ -108,8 +108,7 @@ public static class BootScene {
 		GameObject resetPanel = Build.Obj("ResetPanel", pivot);
 		Button("ResetHardButton", resetPanel.transform, new Vector3(-0.3f, 0, 0));
 		Button("ResetSoftButton", resetPanel.transform, new Vector3(0.3f, 0, 0));
-		// In the panel, so it shows and hides with it (Menu sets it on its own only when the pause changes).
-		GameObject resetCancel = Button("ResetCancelButton", resetPanel.transform, new Vector3(0, -0.3f, 0));
+		GameObject resetCancel = Button("ResetCancelButton", pivot, new Vector3(0, -0.3f, 0));
 
 		Build.Add<Menu>(menuObject, menu => {
 			menu.camera = menuCamera;

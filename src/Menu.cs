@@ -85,7 +85,7 @@ public class Menu : MonoBehaviour {
         }
         
         if (wasVisible.Value) {
-            if (wasPaused == null || isPaused != wasPaused) {
+            if (wasPaused == null || isPaused != wasPaused || resetPanel.active != wasResetShown) {
                 pauseButton.SetActiveRecursively(!isPaused);
                 itemButton.SetActiveRecursively(!isPaused);
                 menuRoot.SetActiveRecursively(isPaused && !resetPanel.active);
@@ -93,6 +93,7 @@ public class Menu : MonoBehaviour {
                 resetButton.SetActiveRecursively(isPaused && !resetPanel.active && !isInOpening);
                 resetCancel.SetActiveRecursively(resetPanel.active);
                 wasPaused = isPaused;
+                wasResetShown = resetPanel.active;
             }
 
             if (isPaused) {
@@ -103,6 +104,7 @@ public class Menu : MonoBehaviour {
     
     private bool? wasVisible = null;
     private bool? wasPaused = null;
+    private bool? wasResetShown = null;
     
     private void UpdateLabels() {
         if (isInOpening) {

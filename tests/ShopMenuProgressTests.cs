@@ -79,16 +79,18 @@ public class ShopMenuProgressTests {
 		ExampleRun.InOrder(lines, "scene: Opening", "label StoryModeLabel: Begin",
 			"menu: root", // paused by the intro; no reset button in scene 1
 			"label MusicToggleLabel: Music: Off", "label SoundToggleLabel: Sound: Off",
-			"menu: root resetPanel cancel", "menu: root",
+			"menu: resetPanel cancel", "menu: root", // the reset panel in the menu's place, and back
 			"label ErrorLabel: *", "message panel: shown", "label ErrorLabel: *", "message panel: hidden",
 			"scene: About", "menu: hidden", "open: https://example.com/rate", "open: https://example.com/page",
 			"scene: Opening", "label StoryModeLabel: Begin", "menu: root", "menu: hidden", "scene: 01 Dojo");
 
-		// Hidden in the stage's cutscene, shown while standing; paused there it offers reset; hidden in a fight.
-		lines = Run(data, "wait 8 click Menu OnPauseButtonTap wait 0.3 click Menu OnStoryModeTap wait 0.3 down 275 240 up wait 3");
+		// Hidden in the stage's cutscene, shown while standing; paused there it offers reset, whose panel takes the menu's
+		// place until cancelled; hidden in a fight.
+		lines = Run(data, "wait 8 click Menu OnPauseButtonTap wait 0.3 click Menu OnResetTap wait 0.3 click Menu OnResetCancel wait 0.3"
+			+ " click Menu OnStoryModeTap wait 0.3 down 275 240 up wait 3");
 		ExampleRun.InOrder(lines, "label SoundToggleLabel: Sound: Off", "label MusicToggleLabel: Music: Off", "music: off",
 			"view: DojoReturn", "menu: hidden", "view: StandingCamera", "menu: pause items", "menu: root reset",
-			"menu: pause items", "label AnnounceLabel: Fight!", "menu: hidden");
+			"menu: resetPanel cancel", "menu: root reset", "menu: pause items", "label AnnounceLabel: Fight!", "menu: hidden");
 	}
 
 	[Fact]
