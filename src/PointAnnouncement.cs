@@ -3,10 +3,14 @@ public class PointAnnouncement : MonoBehaviour {
     private Vector3 startPosition;
     private Vector3 startScale;
     /// <summary>
-    /// The field initializer takes the time when the object is created.
+    /// Awake takes the time when the object is created.
     /// </summary>
-    private float startTime = Time.time;
+    private float startTime;
     private float duration = 2.0F;
+
+    void Awake() {
+        startTime = Time.time;
+    }
 
     void Start() {
         startPosition = transform.position;
