@@ -161,6 +161,7 @@ public class StageFlowTests {
 
 		Host.Run(0.4f);
 		Assert.Equal(5, late.transform.position.x);
+		Assert.DoesNotContain(TestWorld.Lines, l => l.Contains("StartEvent was called multiple times"));
 		Assert.Equal(0, early.transform.position.x);
 		Assert.False(a.camera.enabled);
 		Assert.Same(b.camera, Camera.main);
