@@ -15,6 +15,7 @@ public class AnimationSpeedCurve : MonoBehaviour {
         }
         if ( trackedAnimation == null ) {
             Debug.LogWarning( "AnimationSpeedCurve has no specified animation to track." );
+            enabled = false;
         }
         else {
             trackedAnimationName = trackedAnimation.name;
@@ -23,7 +24,7 @@ public class AnimationSpeedCurve : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-        // Assumes the named clip exists; with no tracked clip set, the name is null.
+        // Assumes the named clip exists.
         AnimationState state = _animation[ trackedAnimationName ];
         if ( state.enabled ) {
             float when = state.normalizedTime;
