@@ -161,9 +161,9 @@ public class MusicWidget : MonoBehaviour
                     CutsceneEvent ce = (CutsceneEvent)ge;
                     isCutscene = true;
 
-                    // A cutscene whose first node name contains "prefight" counts as a fight for
-                    // music.
-                    inFight = ce.firstNodeInChain.name.Contains("prefight");
+                    // A cutscene whose first node name contains prefightKeyword ("prefight" by
+                    // default) counts as a fight for music.
+                    inFight = ce.firstNodeInChain.name.Contains(prefightKeyword);
                 }
                 else if (ge is FightEvent)
                 {
