@@ -97,6 +97,8 @@ public class MusicWidget : MonoBehaviour
 		
 		else if(singleton != this)
 		{
+			// Off at once, so the duplicate's Update (without sources) never runs before Destroy.
+			enabled = false;
 			Destroy(gameObject);
 			return;
         }
