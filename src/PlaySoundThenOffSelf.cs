@@ -1,13 +1,14 @@
 using UnityEngine;
 
 /// <summary>
-/// Plays the attached audio, then removes the object once it stops.
+/// Plays the attached audio (unless it already plays), then removes the object once it stops.
 /// </summary>
 public class PlaySoundThenOffSelf : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		audio.Play();
+		if(!audio.isPlaying)
+			audio.Play();
 	}
 	
 	// Update is called once per frame
