@@ -75,9 +75,8 @@ public class CameraController : JoltKit
         Vector3 offset;
         if (fightCamera != null)
         {
-            // The clamped aspect minus 4/3 spans 0 to about 0.44, so the 16:9 offset is only
-            // partly blended in, never reached.
-            float temp = Mathf.Clamp(fightCamera.aspect  , 4f/3f, 16f/9f ) -(4f/3f) ;
+            // The clamped aspect runs from 0 at 4:3 to 1 at 16:9, blending the two offsets.
+            float temp = (Mathf.Clamp(fightCamera.aspect  , 4f/3f, 16f/9f ) -(4f/3f)) / (16f/9f - 4f/3f) ;
             offset = Vector3.Lerp(offset43, offset169, temp);
         }
         else
