@@ -11,10 +11,10 @@ public class HandleStupidWalkinProblem : EventScript
 	protected override void RunEvent()
 	{
 		// An override destination wins; otherwise the puppet moves step units along its forward
-		// axis, added to its local position.
+		// axis, in world space like the override.
 		if(destinationOverride != null)
 			puppet.position = destinationOverride.position;
 		else
-			puppet.localPosition = puppet.localPosition + puppet.forward * step;
+			puppet.position = puppet.position + puppet.forward * step;
 	}
 }
