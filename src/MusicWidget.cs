@@ -132,7 +132,9 @@ public class MusicWidget : MonoBehaviour
 	
 	void OnLevelWasLoaded(int level)
 	{		
-		PollConfiguration();
+		// A duplicate in the loaded scene has no sources; its Start removes it.
+		if(singleton == this)
+			PollConfiguration();
 	}
 	
 	void Update ()
