@@ -97,6 +97,8 @@ public class MusicWidget : MonoBehaviour
 		
 		else if(singleton != this)
 		{
+			// Off at once, so the duplicate's Update (without sources) never runs before Destroy.
+			enabled = false;
 			Destroy(gameObject);
 			return;
         }
@@ -130,7 +132,9 @@ public class MusicWidget : MonoBehaviour
 	
 	void OnLevelWasLoaded(int level)
 	{		
-		PollConfiguration();
+		// A duplicate in the loaded scene has no sources; its Start removes it.
+		if(singleton == this)
+			PollConfiguration();
 	}
 	
 	void Update ()
@@ -161,9 +165,9 @@ public class MusicWidget : MonoBehaviour
                     CutsceneEvent ce = (CutsceneEvent)ge;
                     isCutscene = true;
 
-                    // A cutscene whose first node name contains "prefight" counts as a fight for
-                    // music.
-                    inFight = ce.firstNodeInChain.name.Contains("prefight");
+                    // A cutscene whose first node name contains prefightKeyword ("prefight" by
+                    // default) counts as a fight for music.
+                    inFight = ce.firstNodeInChain.name.Contains(prefightKeyword);
                 }
                 else if (ge is FightEvent)
                 {

@@ -2,7 +2,8 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// Rules of the stage flow: GameEvents, IngressHandler, ViewNode chains, puppet swaps, state filters.
+/// Rules of the stage flow: GameEvents, IngressHandler, ViewNode chains, puppet swaps, the standing camera, a
+/// SmoothTracker, state filters.
 public class StageFlowTests {
 	static GameObject Obj (string name, GameObject parent = null) {
 		GameObject g = new GameObject();
@@ -160,6 +161,7 @@ public class StageFlowTests {
 
 		Host.Run(0.4f);
 		Assert.Equal(5, late.transform.position.x);
+		Assert.DoesNotContain(TestWorld.Lines, l => l.Contains("StartEvent was called multiple times"));
 		Assert.Equal(0, early.transform.position.x);
 		Assert.False(a.camera.enabled);
 		Assert.Same(b.camera, Camera.main);
@@ -178,7 +180,7 @@ public class StageFlowTests {
 		AnnexPuppet annex = null;
 		StandingController standing = null;
 		Host.RegisterScene("Stage", () => {
-			hero = Obj("Hero", Obj("Stage")); // swapPuppet reads the puppet's parent
+			hero = Obj("Hero", Obj("Stage"));
 			hero.AddComponent<Puppet>().Who = Puppet.IWho.Protagonist;
 			hero.AddComponent<Animation>().AddClip(new AnimationClip("idle", 1), "idle");
 			hero.transform.position = new Vector3(3, 0, 1);
@@ -217,6 +219,40 @@ public class StageFlowTests {
 		Assert.NotNull(b.animation.GetClip("idle"));
 		Host.Frame();
 		Assert.True(hero == null);
+
+		// The new figure is a root object; it is swapped in turn.
+		Transform c = PuppetSwapper.swapPuppet(b, model, true);
+		Assert.Same(c, shot.position1);
+		Assert.Same(c.FindChild("hips/ribs"), shot.target1);
+	}
+
+	[Fact]
+	public void AStandingCameraEnabledWithoutATargetWaitsForOneThenStandsBehindIt () {
+		TestWorld.Fresh();
+		GameObject cam = Obj("StandingCamera");
+		cam.AddComponent<Camera>();
+		StandingCamera standing = cam.AddComponent<StandingCamera>();
+		Host.Run(0.2f);
+		Assert.DoesNotContain(TestWorld.Lines, l => l.StartsWith("exception"));
+
+		GameObject hero = Obj("Hero");
+		hero.transform.position = new Vector3(5, 0, 0);
+		standing.target = hero.transform;
+		Host.Run(1.5f); // eased in: 10 behind, 6 up, 3 to the right
+		Assert.True((new Vector3(8, 6, -10) - cam.transform.position).magnitude < 0.001f);
+	}
+
+	[Fact]
+	public void ASmoothTrackerKeepsItsRelativeOffsetTurnedWithItsTarget () {
+		TestWorld.Fresh();
+		GameObject hand = Obj("Hand");
+		hand.transform.position = new Vector3(1, 0, 0);
+		hand.transform.rotation = Quaternion.Euler(0, 90, 0); // facing +x
+		SmoothTracker sword = Obj("Sword").AddComponent<SmoothTracker>();
+		sword.target = hand.transform;
+		sword.relativeOffset = new Vector3(0, 0, 4); // 4 ahead of the hand
+		Host.Frame(); // over 3 away: snaps
+		Assert.True((new Vector3(5, 0, 0) - sword.transform.position).magnitude < 0.001f);
 	}
 
 	[Fact]
