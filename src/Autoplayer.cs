@@ -33,12 +33,12 @@ public class Autoplayer
         // above leave lastObservedAction unchanged.
         if (this.other.currentAction != null && this.other.currentAction != this.lastObservedAction)
         {
-            foreach (Blocker current in this.self.actionFigure.Blockers)
+            foreach (Blocker blocker in this.self.actionFigure.Blockers)
             {
                 // Skips blockers that are in the wrong domain, not allowed now, or machine-only
                 // for a human fighter, or that clash with or are outranked by this fighter's
                 // current action.
-                if (!Equals(current.Domain, this.other.currentAction.action.domain) || !this.controller.mayPerformAction(this.self, this.other, current.Action, false) || (current.MachineOnly && this.controller.IsFighterHuman(this.self)) || (this.self.currentAction != null && Equals(current.Action.domain, this.self.currentAction.action.domain)) || (this.self.currentAction != null && Controller.thisBlocksThat(this.self.currentAction.action, current.Action)) || (this.self.currentAction != null && this.self.currentAction.action.continuousPriority < current.Action.startPriority))
+                if (!Equals(blocker.Domain, this.other.currentAction.action.domain) || !this.controller.mayPerformAction(this.self, this.other, blocker.Action, false) || (blocker.MachineOnly && this.controller.IsFighterHuman(this.self)) || (this.self.currentAction != null && Equals(blocker.Action.domain, this.self.currentAction.action.domain)) || (this.self.currentAction != null && Controller.thisBlocksThat(this.self.currentAction.action, blocker.Action)) || (this.self.currentAction != null && this.self.currentAction.action.continuousPriority < blocker.Action.startPriority))
                 {
                 }
                 else
@@ -47,17 +47,17 @@ public class Autoplayer
                     // readiness grows after each miss. For example, contactTime 1, advancedStart
                     // 0.2, speedScale 1 and 0.4 s elapsed give progress 0.5; readiness goes from 1
                     // to 1.5, so the factor is 1 - 0.5/1.5 ≈ 0.67.
-                    float num = this.other.currentAction.startTime + action.advancedStart;
-                    float num2 = Time.time - num;
-                    float num3 = (action.contactTime - action.advancedStart) / action.speedScale;
-                    float num4 = this.other.currentAction.justStarted() ? 0f : (num2 / num3);
-                    this.accumulatedReadiness += num4;
-                    float num5 = 1f - num4 / this.accumulatedReadiness;
-                    float num6 = current.BaseFrequency * num5;
-                    float value = UnityEngine.Random.value;
-                    if (value < num6)
+                    float effectiveStart = this.other.currentAction.startTime + action.advancedStart;
+                    float elapsed = Time.time - effectiveStart;
+                    float approachTime = (action.contactTime - action.advancedStart) / action.speedScale;
+                    float progress = this.other.currentAction.justStarted() ? 0f : (elapsed / approachTime);
+                    this.accumulatedReadiness += progress;
+                    float chanceFactor = 1f - progress / this.accumulatedReadiness;
+                    float blockChance = blocker.BaseFrequency * chanceFactor;
+                    float roll = UnityEngine.Random.value;
+                    if (roll < blockChance)
                     {
-                        this.controller.startAction(this.self, this.other, current.Action);
+                        this.controller.startAction(this.self, this.other, blocker.Action);
                         // Readiness restarts after a successful block.
                         this.accumulatedReadiness = 1f;
                         break;
