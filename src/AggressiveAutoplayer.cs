@@ -22,129 +22,125 @@ public class AggressiveAutoplayer : Autoplayer
         // Assumes the current event is a fight. Difficulty 0..1 maps to 1.5..3 attack attempts per
         // second; for example, 0.5 gives 2.25.
         this.actionFrequency = Mathf.Lerp(1.5f, 3f, fightEvent.difficulty);
-        foreach (FightAction current in _self.actionFigure.ValidActions)
+        foreach (FightAction action in _self.actionFigure.ValidActions)
         {
-            List<ActionEffect> list = new List<ActionEffect>();
-            list.AddRange(current.OnStart);
-            list.AddRange(current.OnFulfill);
-            list.AddRange(current.OnSecondaryFulfill);
-            list.AddRange(current.OnComplete);
-            bool flag = false;
-            bool flag2 = false;
-            bool flag3 = false;
-            float num = 0f;
-            foreach (ActionEffect current2 in list)
+            List<ActionEffect> effects = new List<ActionEffect>();
+            effects.AddRange(action.OnStart);
+            effects.AddRange(action.OnFulfill);
+            effects.AddRange(action.OnSecondaryFulfill);
+            effects.AddRange(action.OnComplete);
+            bool isHealing = false;
+            bool isAttack = false;
+            float healAmount = 0f;
+            foreach (ActionEffect effect in effects)
             {
-                if (current2.Type == ActionEffectType.Heal)
+                if (effect.Type == ActionEffectType.Heal)
                 {
-                    flag = true;
-                    num += current2.Value;
+                    isHealing = true;
+                    healAmount += effect.Value;
                 }
-                flag2 |= (current2.Type == ActionEffectType.Hurt);
-                flag3 |= (current2.Type == ActionEffectType.SpendCurrency);
-                if (current2.Type == ActionEffectType.Hurt)
+                isAttack |= (effect.Type == ActionEffectType.Hurt);
+                if (effect.Type == ActionEffectType.Hurt)
                 {
                     // Sorting reads this table for every attack, keyed by its Hurt value. When
                     // several exist, the last one wins.
-                    this.powerTable[current] = current2.Value;
+                    this.powerTable[action] = effect.Value;
                 }
             }
-            if (flag)
+            if (isHealing)
             {
-                this.healingActions.Add(current);
-                this.healingPower[current] = num;
+                this.healingActions.Add(action);
+                this.healingPower[action] = healAmount;
             }
-            if (flag2)
+            if (isAttack)
             {
-                this.orderedAttacks.Add(current);
-                int num2 = 0;
-                foreach (ActionEffect current3 in current.OnBlocked)
+                this.orderedAttacks.Add(action);
+                int blockDrain = 0;
+                foreach (ActionEffect effect in action.OnBlocked)
                 {
-                    if (current3.Type == ActionEffectType.SpendCurrencyOther)
+                    if (effect.Type == ActionEffectType.SpendCurrencyOther)
                     {
                         // Adds up the block currency this move drains when blocked. More than 1
                         // makes it a block breaker, which is still tried into a matching block.
-                        num2 += ((current3.StringParameter == "block") ? Mathf.RoundToInt(current3.Value) : 0);
+                        blockDrain += ((effect.StringParameter == "block") ? Mathf.RoundToInt(effect.Value) : 0);
                     }
                 }
-                this.blockBreaker[current] = (num2 > 1);
+                this.blockBreaker[action] = (blockDrain > 1);
             }
         }
         // Sorted by damage, smallest first.
-        this.orderedAttacks.Sort(new Comparison<FightAction>(this.CompareFightActions));
+        this.orderedAttacks.Sort(this.CompareFightActions);
     }
     private int CompareFightActions(FightAction _a, FightAction _b)
     {
-        float num = this.powerTable[_a];
-        float num2 = this.powerTable[_b];
-        return num.CompareTo(num2);
+        float powerA = this.powerTable[_a];
+        float powerB = this.powerTable[_b];
+        return powerA.CompareTo(powerB);
     }
     private void performRandomAttack(bool ignoreCurrent)
     {
-        bool flag = false;
-        List<FightAction> list = new List<FightAction>();
-        foreach (FightAction current in this.orderedAttacks)
+        bool ruledOutByDefense = false;
+        List<FightAction> candidates = new List<FightAction>();
+        foreach (FightAction attack in this.orderedAttacks)
         {
-            bool flag2 = true;
             // An unrepeatable move is not picked while it is already this fighter's current
             // action.
-            flag2 = !(current.unrepeatable && this.self.currentAction != null && this.self.currentAction.action == current);
-            if (flag2)
+            bool usable = !(attack.unrepeatable && this.self.currentAction != null && this.self.currentAction.action == attack);
+            if (usable)
             {
-                flag2 = this.controller.mayPerformAction(this.self, this.other, current, ignoreCurrent);
+                usable = this.controller.mayPerformAction(this.self, this.other, attack, ignoreCurrent);
             }
             FightAction otherOutgoingAction = (this.other.currentAction == null) ? null : this.other.currentAction.action;
             // Drops attacks that the opponent's current block covers in the same domain.
-            if (flag2 && !this.blockBreaker[current] && otherOutgoingAction != null)
+            if (usable && !this.blockBreaker[attack] && otherOutgoingAction != null)
             {
-                bool flag3 = this.other.isBlocking && otherOutgoingAction.domain == current.domain;
-                flag |= flag3;
-                flag2 = !flag3;
+                bool coveredByBlock = this.other.isBlocking && otherOutgoingAction.domain == attack.domain;
+                ruledOutByDefense |= coveredByBlock;
+                usable = !coveredByBlock;
             }
             // Ice magic is not used on an opponent who is already frozen.
-            if (flag2 && current.tag.Equals("enemyIcemagic") && this.other.currentAction != null && this.other.currentAction.action.tag.Equals("frozen"))
+            if (usable && attack.tag.Equals("enemyIcemagic") && this.other.currentAction != null && this.other.currentAction.action.tag.Equals("frozen"))
             {
-                flag2 = false;
+                usable = false;
             }
-            if (flag2 && otherOutgoingAction != null)
+            if (usable && otherOutgoingAction != null)
             {
-                bool flag4 = this.other.isDodging && otherOutgoingAction.dodgeDomain == current.domain;
-                flag |= flag4;
-                flag2 = !flag4;
+                bool coveredByDodge = this.other.isDodging && otherOutgoingAction.dodgeDomain == attack.domain;
+                ruledOutByDefense |= coveredByDodge;
+                usable = !coveredByDodge;
             }
-            if (flag2)
+            if (usable)
             {
-                list.Add(current);
+                candidates.Add(attack);
             }
         }
         // When no block or dodge ruled anything out, weaker attacks get more copies. With 4
         // candidates the copies are 3, 2, 2 and 1. Otherwise every remaining attack has equal
         // weight.
-        if (!flag)
+        if (!ruledOutByDefense)
         {
-            List<FightAction> list2 = new List<FightAction>();
-            for (int i = 0; i < list.Count; i++)
+            List<FightAction> weighted = new List<FightAction>();
+            for (int i = 0; i < candidates.Count; i++)
             {
-                FightAction item = list[i];
-                int num = (list.Count - i) / 2 + 1;
-                for (int j = 0; j < num; j++)
+                FightAction item = candidates[i];
+                int copies = (candidates.Count - i) / 2 + 1;
+                for (int j = 0; j < copies; j++)
                 {
-                    list2.Add(item);
+                    weighted.Add(item);
                 }
             }
-            list = list2;
+            candidates = weighted;
         }
         FightAction fightAction = null;
-        if (list.Count > 1)
+        if (candidates.Count > 1)
         {
-            int num2 = UnityEngine.Random.Range(0, list.Count);
-            fightAction = list[num2];
+            fightAction = candidates[UnityEngine.Random.Range(0, candidates.Count)];
         }
         else
         {
-            if (list.Count == 1)
+            if (candidates.Count == 1)
             {
-                fightAction = list[0];
+                fightAction = candidates[0];
             }
         }
         if (fightAction != null)
@@ -160,17 +156,17 @@ public class AggressiveAutoplayer : Autoplayer
             // Counters when the opponent's hit was blocked within the last two frames, using the
             // counter linked to the blocker now in use.
             HitRecord hitRecord = (HitRecord)this.controller.model.successfulHits[this.controller.model.successfulHits.Count - 1];
-            float num = Time.time - hitRecord.when;
-            bool flag = num <= Time.deltaTime * 2f;
-            bool flag2 = flag && hitRecord.wasBlocked && hitRecord.who == this.other;
-            if (flag2 && flag)
+            float sinceHit = Time.time - hitRecord.when;
+            bool isRecent = sinceHit <= Time.deltaTime * 2f;
+            bool blockedOpponent = isRecent && hitRecord.wasBlocked && hitRecord.who == this.other;
+            if (blockedOpponent && isRecent)
             {
                 FightAction fightAction = null;
-                foreach (Blocker current in this.self.actionFigure.Blockers)
+                foreach (Blocker blocker in this.self.actionFigure.Blockers)
                 {
-                    if (this.self.currentAction != null && current.Action == this.self.currentAction.action)
+                    if (this.self.currentAction != null && blocker.Action == this.self.currentAction.action)
                     {
-                        fightAction = current.CounterAction;
+                        fightAction = blocker.CounterAction;
                     }
                 }
                 if (fightAction != null && this.controller.mayPerformAction(this.self, this.other, fightAction, false))
@@ -183,18 +179,18 @@ public class AggressiveAutoplayer : Autoplayer
         }
         // The per-frame chance is frequency times frame time, which gives about actionFrequency
         // attempts per second. A frozen opponent always passes this gate.
-        bool flag3 = UnityEngine.Random.value < this.actionFrequency * Time.deltaTime;
-        flag3 |= (this.other.currentAction != null && this.other.currentAction.action.tag.Equals("frozen"));
-        if (!flag3)
+        bool actsThisFrame = UnityEngine.Random.value < this.actionFrequency * Time.deltaTime;
+        actsThisFrame |= (this.other.currentAction != null && this.other.currentAction.action.tag.Equals("frozen"));
+        if (!actsThisFrame)
         {
             return;
         }
-        bool flag4 = false;
+        bool isBlocking = false;
         if (this.self.currentAction != null)
         {
-            foreach (Blocker current2 in this.self.actionFigure.Blockers)
+            foreach (Blocker blocker in this.self.actionFigure.Blockers)
             {
-                flag4 |= (current2.Action == this.self.currentAction.action);
+                isBlocking |= (blocker.Action == this.self.currentAction.action);
             }
         }
         if (this.other.currentAction != null)
@@ -210,12 +206,12 @@ public class AggressiveAutoplayer : Autoplayer
         }
         if (this.self.currentAction != null)
         {
-            bool flag5 = !this.self.currentAction.fulfilled;
+            bool unfinished = !this.self.currentAction.fulfilled;
             bool mayBeCutShort = this.self.currentAction.action.mayBeCutShort;
-            bool flag6 = this.controller.HasQueueSpace(this.self);
+            bool hasQueueSpace = this.controller.HasQueueSpace(this.self);
             // An unfinished move that may be cut short is replaced by an attack, with the current
             // action ignored in the check.
-            if (flag5 && mayBeCutShort && flag6)
+            if (unfinished && mayBeCutShort && hasQueueSpace)
             {
                 this.performRandomAttack(true);
                 return;
@@ -226,24 +222,24 @@ public class AggressiveAutoplayer : Autoplayer
         {
             return;
         }
-        bool flag7 = this.self.health <= 0.1f;
-        foreach (FightAction current3 in this.healingActions)
+        bool isEmergency = this.self.health <= emergencyLevel;
+        foreach (FightAction healingAction in this.healingActions)
         {
             // At or below 0.1 health any usable heal is taken. Above that, a heal is used only if
             // it restores more than the current health.
-            bool flag8 = this.healingPower[current3] > this.self.health || flag7;
-            if (flag8 && this.controller.mayPerformAction(this.self, this.other, current3, true))
+            bool worthHealing = this.healingPower[healingAction] > this.self.health || isEmergency;
+            if (worthHealing && this.controller.mayPerformAction(this.self, this.other, healingAction, true))
             {
-                this.controller.EnqueueActionWithoutQuestioningMotives(this.self, current3);
+                this.controller.EnqueueActionWithoutQuestioningMotives(this.self, healingAction);
                 return;
             }
         }
         // Attack probability follows sin(time) mapped into 0..1, repeating about every 6.3
         // seconds. In an emergency it holds at 1.
-        float value = flag7 ? 1f : Mathf.Sin(Time.time * 1f);
-        float num2 = value / 2f + 0.5f;
-        bool flag9 = UnityEngine.Random.value < num2;
-        if (flag9)
+        float wave = isEmergency ? 1f : Mathf.Sin(Time.time * oscillationFactor);
+        float attackChance = wave / 2f + 0.5f;
+        bool attacksNow = UnityEngine.Random.value < attackChance;
+        if (attacksNow)
         {
             this.performRandomAttack(false);
         }
