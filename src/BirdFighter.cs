@@ -48,26 +48,26 @@ public class BirdFighter : MonoBehaviour {
 			enabled = false;
 		} else if(touchStartPosition!=null) {
 			
-			Vector3 casterous = Input.mousePosition - touchStartPosition.Value;
+			Vector3 swipe = Input.mousePosition - touchStartPosition.Value;
 			
 			// Squared comparison avoids a square root: the default 30 px deadzone is 900.
-			bool isCast = casterous.sqrMagnitude > deadzone*deadzone;
+			bool isCast = swipe.sqrMagnitude > deadzone*deadzone;
 			
 			if(isCast) {
 
 				// The larger axis decides the gesture; a tie counts as horizontal.
-				bool isVertical = Mathf.Abs(casterous.y) > Mathf.Abs(casterous.x);
+				bool isVertical = Mathf.Abs(swipe.y) > Mathf.Abs(swipe.x);
 				
 				bool isHorizontal = !isVertical;
 				
-				if(isVertical && casterous.y < 0) {
+				if(isVertical && swipe.y < 0) {
 					animation.CrossFadeQueued("CSduck",.3f,QueueMode.PlayNow);
 					animation.CrossFadeQueued("standing",1f,QueueMode.CompleteOthers);
 				}
 				
 				if(isHorizontal) {
 					
-					bool isRight = casterous.x > 0;
+					bool isRight = swipe.x > 0;
 					
 					Debug.Log (isRight ? "right" : "left");
 					
