@@ -76,8 +76,8 @@ public class CameraController : JoltKit
         if (fightCamera != null)
         {
             // The clamped aspect runs from 0 at 4:3 to 1 at 16:9, blending the two offsets.
-            float temp = (Mathf.Clamp(fightCamera.aspect  , 4f/3f, 16f/9f ) -(4f/3f)) / (16f/9f - 4f/3f) ;
-            offset = Vector3.Lerp(offset43, offset169, temp);
+            float aspectBlend = (Mathf.Clamp(fightCamera.aspect  , 4f/3f, 16f/9f ) -(4f/3f)) / (16f/9f - 4f/3f) ;
+            offset = Vector3.Lerp(offset43, offset169, aspectBlend);
         }
         else
         {
