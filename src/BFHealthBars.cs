@@ -32,8 +32,8 @@ public class BFHealthBars : MonoBehaviour {
 	void Update () {
 		// Bars ease toward the health fraction over about transitionSpeed seconds, e.g. 40 of 100
 		// gives 0.4. Ints are cast first so the division isn't truncated to 0.
-		leftFill = Mathf.SmoothDamp(leftFill, (float) birdHealth.health/(float) birdHealth.maximumHealth, ref leftFillDelta, transitionSpeed);
-		rightFill = Mathf.SmoothDamp(rightFill, (float) manHealth.health/(float) manHealth.maximumHealth, ref rightFillDelta, transitionSpeed);
+		leftFill = Mathf.SmoothDamp(leftFill, (float) birdHealth.health/birdHealth.maximumHealth, ref leftFillDelta, transitionSpeed);
+		rightFill = Mathf.SmoothDamp(rightFill, (float) manHealth.health/manHealth.maximumHealth, ref rightFillDelta, transitionSpeed);
 		
 		birdBar.fillAmount = leftFill;
 		manBar.fillAmount = rightFill;
