@@ -61,9 +61,9 @@ public class ActionFigure
     /// <summary>
     /// A later call with the same tag overwrites the amount instead of adding to it.
     /// </summary>
-    public void AddCurrencyDefault(string s, int i)
+    public void AddCurrencyDefault(string currencyTag, int amount)
     {   // For initial character loadout, some amount of currency in some category.
-        DefaultCurrencies[s] = i;
+        DefaultCurrencies[currencyTag] = amount;
     }
     /// <summary>
     /// Tags with no matching currency metadata are skipped silently, so a misspelt CurrencyDefault
@@ -117,10 +117,10 @@ public class ActionFigure
     /// The default is recorded and the current level set to it, so a figure's own default replaces
     /// the level it inherited from "common".
     /// </summary>
-    public void SetDefaultSkillLevel(string s, int figure)
+    public void SetDefaultSkillLevel(string skill, int figure)
     {
-        DefaultLevels[s] = figure;
-		SkillLevels[s] = figure;
+        DefaultLevels[skill] = figure;
+		SkillLevels[skill] = figure;
     }
     /// <summary>
     /// Only skills that already have a level are reset. A skill known only from DefaultLevels gains
@@ -138,9 +138,9 @@ public class ActionFigure
 	/// <summary>
 	/// An unknown skill reads as level 0 rather than throwing.
 	/// </summary>
-	public int GetSkillLevel(string s)
+	public int GetSkillLevel(string skill)
 	{
-        return SkillLevels.ContainsKey(s)? SkillLevels[s] : 0;
+        return SkillLevels.ContainsKey(skill)? SkillLevels[skill] : 0;
 	}
 }
 
@@ -233,9 +233,9 @@ public class ContentModel {
     /// An item must be equipped only if it exists, has a group, and that group is registered as
     /// mandatory; a group with no CurrencyGroup entry counts as optional.
     /// </summary>
-    public bool mustEquipCurrency(string s)
+    public bool mustEquipCurrency(string currencyTag)
     {   
-        CurrencyMetadata meta = ContentModel.Singleton.getCurrencyByTag(s);
+        CurrencyMetadata meta = ContentModel.Singleton.getCurrencyByTag(currencyTag);
         // Goes through Singleton rather than this instance, so it assumes this instance is the
         // singleton.
         return meta != null && meta.equippable && (currencyGroupIsMandatory.ContainsKey(meta.currencyGroup) && currencyGroupIsMandatory[meta.currencyGroup]);
