@@ -177,17 +177,16 @@ public class Controller
 	private FightAction getCurrentReactionAction(Fighter f, bool blocked)
 	{
 		string tag = "DefaultHitReactionAction";
-		string ft = this.contentModel.stringFigures[tag];
+		string reactionTag = this.contentModel.stringFigures[tag];
 		if (f.currentAction != null)
 		{
 			FightAction currentAction = f.currentAction.action;
 			if (blocked && currentAction.customHitReactionBlock != null)
-				ft = currentAction.customHitReactionBlock;
+				reactionTag = currentAction.customHitReactionBlock;
 			else if (currentAction.customHitReaction != null)
-				ft = currentAction.customHitReaction;
+				reactionTag = currentAction.customHitReaction;
 		}
-		FightAction defaultHitReaction = this.contentModel.getActionByTag(ft);
-		return defaultHitReaction;
+		return this.contentModel.getActionByTag(reactionTag);
 	}
 
 	public void HandleGesture(string sequence, bool startedOnRight)
@@ -207,7 +206,7 @@ public class Controller
 			return;
 		}
 
-		bool gestureStartedOnRightSide = false;
+		bool ignoredForTapSpecial = false;
 		if (fighter == this.model.protagonist)
 		{
 		    bool isTapSpecial = false;
@@ -224,7 +223,7 @@ public class Controller
 		    if (isTapSpecial) {
 				model.currentTapSpecial = null;
 			} else if (this.model.currentTapSpecial != null) {
-				gestureStartedOnRightSide = true;
+				ignoredForTapSpecial = true;
 			}
 		}
 		if (this.Live || this.isInTraining)
@@ -249,7 +248,7 @@ public class Controller
 				//END HACK
 				return;
 			}
-			if (gestureStartedOnRightSide)
+			if (ignoredForTapSpecial)
 				return;
             if (!HasQueueSpace(fighter))
                 return;
@@ -346,11 +345,11 @@ public class Controller
 	public void EnqueueActionWithoutQuestioningMotives(Fighter fighter, FightAction fa)
 	{
 		Queue<FightAction> queue = pendingAction[fighter];
-		bool wouldBeBlocked = false;
+		bool replacesQueue = false;
 		foreach (FightAction existingAction in queue)
             if (!thisBlocksThat(existingAction, fa))
-                wouldBeBlocked = true;
-        if (wouldBeBlocked)
+                replacesQueue = true;
+        if (replacesQueue)
             queue.Clear();
 		pendingAction[fighter].Enqueue(fa);
 	}
@@ -360,7 +359,7 @@ public class Controller
 	/// </summary>
 	private static float SkillFactor(int _skillLevel)
 	{
-		float skillLevel = (float)(_skillLevel + 1);
+		float skillLevel = _skillLevel + 1;
 		float skillFactor = Mathf.Log10(skillLevel) + 1;
 		return skillFactor;
 	}
@@ -451,8 +450,6 @@ public class Controller
 
 	public void executeActionEffect(Fighter actor, Fighter opponent, List <ActionEffect> effects, FightAction action, bool MindIntercepts)
 	{
-		bool immediately = true;
-
 		bool spatialRelShare = false;
 		if (opponent.currentAction != null)
 		    spatialRelShare = opponent.currentAction.action.domain.Equals(action.domain);
@@ -589,7 +586,7 @@ public class Controller
 				if (started.precludedByItem != null)
 					possible &= !actor.currencies.checkCurrency(started.precludedByItem, 1);
 			    if (started.requiresItem != null)
-                    possible &= actor.currencies.checkCurrency(started.requiresItem, 1) == immediately;
+                    possible &= actor.currencies.checkCurrency(started.requiresItem, 1);
 				if (possible)
                     startAction(actor, opponent, started);
 				else
