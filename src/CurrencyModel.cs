@@ -87,10 +87,10 @@ public class CurrencyModel{
 					{
 						string line = reader.ReadLine();
 						string[] kv = line.Split("=".ToCharArray());
-						int success;
+						int count;
 						// Lines that are not exactly key=integer are ignored.
-						if(kv.Length == 2 && int.TryParse(kv[1], out success)){
-							model[kv[0]] = success;
+						if(kv.Length == 2 && int.TryParse(kv[1], out count)){
+							model[kv[0]] = count;
 						}
 					}
 				}
@@ -137,13 +137,13 @@ public class CurrencyModel{
 			}
 			myfs.Close ();
 			myfs = new FileStream(fileEquipList(), FileMode.Create);
-			StreamWriter sw2 = new StreamWriter(myfs);
+			StreamWriter equipWriter = new StreamWriter(myfs);
 			try{
 				foreach(KeyValuePair<string, string> kvp in equipList){
-					sw2.WriteLine(kvp.Key + "=" + kvp.Value.ToString());
+					equipWriter.WriteLine(kvp.Key + "=" + kvp.Value.ToString());
 				}
 			}finally{
-				if(sw2 != null) sw2.Dispose();
+				if(equipWriter != null) equipWriter.Dispose();
 			}
 			myfs.Close ();
 		}
@@ -302,12 +302,12 @@ public class CurrencyModel{
 	/// the amount spent.
 	/// </summary>
 	public int spendCurrencyPermitPartial(string s, int i){
-		int request = getCurrency(s);
-		if(request < i){
-			i = request;
+		int balance = getCurrency(s);
+		if(balance < i){
+			i = balance;
 		}
 		spendCurrency(s, i);
-		return request;
+		return balance;
 	}
 	
 	public bool spendCurrency(string s, int i){
