@@ -87,10 +87,10 @@ public class GameEvents : MonoBehaviour {
         // Waits until no level load is in progress, so FindObjectOfType searches the newly loaded
         // scene rather than the old one.
         if (eventExecutionPending != null && !Application.isLoadingLevel) {
-            bool f = eventExecutionPending is FightEvent;
-            bool c = eventExecutionPending is CutsceneEvent;
+            bool isFight = eventExecutionPending is FightEvent;
+            bool isCutscene = eventExecutionPending is CutsceneEvent;
 
-            if (f) {
+            if (isFight) {
                 Object o = FindObjectOfType(typeof(BattleActivator));
                 if (o != null) {
                     BattleActivator b = (BattleActivator) o;
@@ -98,7 +98,7 @@ public class GameEvents : MonoBehaviour {
                 } else {
                     Debug.LogError("No battle activator in scene '" + Application.loadedLevelName + "'");
                 }
-            } else if (c) {
+            } else if (isCutscene) {
                 CutsceneEvent e = (CutsceneEvent) eventExecutionPending;
                 ViewNode n = getFirstInChain(e);
 
