@@ -14,10 +14,10 @@ public class GlobalModel : MonoBehaviour {
 			//Singleton accessor in case game save/load is called from a menu where the mere existence of GlobalModel isn't connected to the singleton.
 			if(_singleton == null){//Only happens if the Singleton isn't already active in the scene
 				//Singleton invoked before component added or added invoked before Start called
-				GameObject obj = new GameObject();
-				obj.AddComponent<GlobalModel>();
+				GameObject host = new GameObject();
+				host.AddComponent<GlobalModel>();
 				// Start is called by hand so _singleton is set before this getter returns.
-				obj.GetComponent<GlobalModel>().Start();
+				host.GetComponent<GlobalModel>().Start();
 			}
 			return _singleton;
 		}
