@@ -11,7 +11,7 @@ public class Experiment : MonoBehaviour {
 		
 		int iterations = 10000000;
 		
-		int expected = iterations/7;
+		int expected = iterations/mod;
 		
 		for(int i=0;i<iterations;i++) {
 			
