@@ -19,8 +19,7 @@ public class GoTo : MonoBehaviour {
     public bool followWithStanding;
 
     void Start() {
-        Object obj = FindObjectOfType( typeof( StandingCamera ) );
-        standingCamera = (StandingCamera)obj;
+        standingCamera = (StandingCamera)FindObjectOfType( typeof( StandingCamera ) );
     }
 
     private void Act() {
@@ -29,8 +28,7 @@ public class GoTo : MonoBehaviour {
             GameEvent ge = null;
             if ( ed.type == EventDescriptor.IType.Fight ) {
                 // The fight is the scene's configured fight, not a new one.
-                FightEvent fe = LocalFightConfiguration.singleton.fightEvent;
-                ge = fe;
+                ge = LocalFightConfiguration.singleton.fightEvent;
             }
             else if ( ed.type == EventDescriptor.IType.Cutscene ) {
                 CutsceneEvent ce = new CutsceneEvent();
