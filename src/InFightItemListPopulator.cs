@@ -75,7 +75,6 @@ public class InFightItemListPopulator : MonoBehaviour {
     /// sequences exist, the last one found wins.
     /// </summary>
     void buildList() {
-        Metacontroller gc = transform.parent.GetComponentInChildren<Metacontroller>();
         Gesture gesture = transform.parent.GetComponentInChildren<Gesture>();
         Vector3 cursor = cursorStart;
         float totalAmountToScroll = 0;
