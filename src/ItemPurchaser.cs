@@ -57,14 +57,14 @@ public class ItemPurchaser : MonoBehaviour {
 		
 		bool have = model.checkCurrency(cm.tag, 1);
 		
-		bool unequipWouldBeOK = cm.equippable && have;
+		bool isOwnedEquippable = cm.equippable && have;
 		bool equippedFigsAreFine;
 		
 		if (cm.equippable) {
 			// The currency group may have no equipList entry yet; that case counts as not
 			// equipped.
 			try {
-				equippedFigsAreFine = unequipWouldBeOK && model.equipList[cm.currencyGroup].Equals(cm.tag);
+				equippedFigsAreFine = isOwnedEquippable && model.equipList[cm.currencyGroup].Equals(cm.tag);
 			} catch (KeyNotFoundException) {
 				equippedFigsAreFine = false;
 			}
@@ -73,15 +73,15 @@ public class ItemPurchaser : MonoBehaviour {
 		}
 		
         practiceButton.SetActiveRecursively(have && strokePanel.hasHintForCurrency(cm.tag));
-		equipButton.SetActiveRecursively(cm.equippable && unequipWouldBeOK && !equippedFigsAreFine);
+		equipButton.SetActiveRecursively(cm.equippable && isOwnedEquippable && !equippedFigsAreFine);
 		equipped.SetActiveRecursively(cm.equippable && equippedFigsAreFine);
-		bool isItemPurchaseable = model.mayAlterCurrency(cm.tag, -1);
-		sell.SetActiveRecursively(isItemPurchaseable);
+		bool isItemSellable = model.mayAlterCurrency(cm.tag, -1);
+		sell.SetActiveRecursively(isItemSellable);
 	
 		// A single-copy item already owned hides the price and the buy button.
-		bool displayCurrencyButton = cm.onlyOne && have;
-		costLabel.gameObject.SetActiveRecursively(!displayCurrencyButton);
-		buyButton.SetActiveRecursively(canAfford() && !displayCurrencyButton);
+		bool isOwnedSingleCopy = cm.onlyOne && have;
+		costLabel.gameObject.SetActiveRecursively(!isOwnedSingleCopy);
+		buyButton.SetActiveRecursively(canAfford() && !isOwnedSingleCopy);
 	}
     
     void OnTapPractice() {

@@ -44,9 +44,8 @@ public class ListPopulator : MonoBehaviour {
 			
 			// Equip panel lists only equippable items the player owns.
 			if (isEquipPanel) { // No filters yet besides equippable
-				bool ie = cm.equippable && currencyModel.checkCurrency(cm.tag, 1);
-				bool aa = false;
-				if (!ie && !aa) {
+				bool isOwnedEquippable = cm.equippable && currencyModel.checkCurrency(cm.tag, 1);
+				if (!isOwnedEquippable) {
 					continue;
 				}
 			} else {
