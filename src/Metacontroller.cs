@@ -56,9 +56,9 @@ public class Metacontroller : MonoBehaviour {
     public Transform Positioner {
         get {
             if (_Positioner == null) {
-                GameObject obj = GameObject.Find("FightPositioner");
-                if (obj != null) {
-                    _Positioner = obj.transform;
+                GameObject positionerObject = GameObject.Find("FightPositioner");
+                if (positionerObject != null) {
+                    _Positioner = positionerObject.transform;
                 } else {
                     Debug.LogError("Can't find positioner in scene '" + Application.loadedLevelName + "'! Must be named 'FightPositioner'");
                 }
@@ -142,9 +142,9 @@ public class Metacontroller : MonoBehaviour {
  
         TrainingSpecification trainingSpec = null; //Without training context, the controller NEVER actually waits for input.
 
-        UnityEngine.Object trainingSpecPrefab = UnityEngine.Object.FindObjectOfType(typeof(TrainingSpecification));
-        if (trainingSpecPrefab != null) {
-            trainingSpec = (TrainingSpecification)trainingSpecPrefab;
+        UnityEngine.Object trainingSpecObject = UnityEngine.Object.FindObjectOfType(typeof(TrainingSpecification));
+        if (trainingSpecObject != null) {
+            trainingSpec = (TrainingSpecification)trainingSpecObject;
         }
 
         controller = new Controller(model, ContentModel.Singleton, trainingSpec);
@@ -292,10 +292,10 @@ public class Metacontroller : MonoBehaviour {
             if (triggerStateOut) {
 
                 view.Cleanup();
-                PersistentStateFilter pmo = GetComponent<PersistentStateFilter>();
+                PersistentStateFilter stateFilter = GetComponent<PersistentStateFilter>();
                 // On a win, the persistent state flag is set before the next event launches.
-                if (pmo != null && model.gameState == GameStates.Win) {
-                    pmo.state = true;
+                if (stateFilter != null && model.gameState == GameStates.Win) {
+                    stateFilter.state = true;
                 }
                 FightResults result = model.gameState == GameStates.Win ?
                      FightResults.Won
