@@ -81,10 +81,10 @@ public class StandingCamera : MonoBehaviour {
             var eulerDelta = Vector3.zero;
             // Only the vertical delta of this drag is clamped; angles kept from earlier drags are
             // not, so repeated drags can tilt beyond the limits.
-            eulerDelta.x = Mathf.Clamp( ( delta.y / (float)Screen.height * degreesPerScreenHeight ), yMinimum, yMaximum );
+            eulerDelta.x = Mathf.Clamp( ( delta.y / Screen.height * degreesPerScreenHeight ), yMinimum, yMaximum );
             // Dragging across the full screen width turns the view degreesPerScreenWidth, 90° by
             // default.
-            eulerDelta.y = ( delta.x / (float)Screen.width * degreesPerScreenWidth );
+            eulerDelta.y = ( delta.x / Screen.width * degreesPerScreenWidth );
             Quaternion idealRotation = Quaternion.Euler( angle + eulerDelta );
             updateTransform( idealRotation );
         }
