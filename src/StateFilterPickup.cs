@@ -8,8 +8,7 @@ public class StateFilterPickup : MonoBehaviour {
     public TextMessage textMessage;
 
     void Start() {
-        Object obj = FindObjectOfType( typeof( StandingCamera ) );
-        standingCamera = (StandingCamera) obj;
+        standingCamera = (StandingCamera) FindObjectOfType( typeof( StandingCamera ) );
     }
 	
 	void Update() {
