@@ -58,9 +58,9 @@ public class SpaceMapper : MonoBehaviour {
 		
 		// Update transforms
 		
-		bool didSomeMagic = source != null && target != null && sourceCamera != null && targetCamera != null;
+		bool hasAllReferences = source != null && target != null && sourceCamera != null && targetCamera != null;
 		
-		if (didSomeMagic)
+		if (hasAllReferences)
 		{
 			Vector3 v = sourceCamera.WorldToViewportPoint(source.position);
 			
