@@ -17,16 +17,16 @@ public class StartStuff : EventScript
 	
 	protected override void RunEvent()
 	{
-		foreach(GameObject x in Startables)
+		foreach(GameObject startable in Startables)
 		{
 			// Inactive objects are activated first, so the animation, audio and particle calls
 			// below act on live components.
-			if(!x.active) x.SetActiveRecursively(true);
+			if(!startable.active) startable.SetActiveRecursively(true);
 			
-			if(x.animation != null) x.animation.Play();
-			if(x.audio != null) x.audio.Play();
-			if(x.particleEmitter != null) x.particleEmitter.emit = true;
-			if(x.GetComponent<ParticleSystem>() != null) x.GetComponent<ParticleSystem>().Play();
+			if(startable.animation != null) startable.animation.Play();
+			if(startable.audio != null) startable.audio.Play();
+			if(startable.particleEmitter != null) startable.particleEmitter.emit = true;
+			if(startable.GetComponent<ParticleSystem>() != null) startable.GetComponent<ParticleSystem>().Play();
 		}
 	}
 }
