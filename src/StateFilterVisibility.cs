@@ -19,9 +19,9 @@ public class StateFilterVisibility : MonoBehaviour {
         return PersistentStateFilter.pollFilters( gameObject, PersistentStateFilter.FilterOp.And, true );
     }
 
-    private void setVisibility( bool b ) {
+    private void setVisibility( bool visible ) {
         foreach ( Renderer renderer in renderers ) {
-            renderer.enabled = b;
+            renderer.enabled = visible;
         }
     }
 
