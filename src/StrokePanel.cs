@@ -21,8 +21,8 @@ public class StrokePanel : MonoBehaviour {
     </Hints>
     */
     
-    public bool hasHintForCurrency(string s) {
-        return this.spriteByCurrency.ContainsKey(s);
+    public bool hasHintForCurrency(string currencyTag) {
+        return this.spriteByCurrency.ContainsKey(currencyTag);
     }
     
     public void ShowHint(string currencyTag) {
@@ -32,9 +32,9 @@ public class StrokePanel : MonoBehaviour {
         setVisualizationVisibility(false);
     }
     
-    private void setVisualizationVisibility(bool b) {
-        visualizationCamera.enabled = b;
-    	// The hero view follows the active panel, not the argument; only the camera uses b.
+    private void setVisualizationVisibility(bool visible) {
+        visualizationCamera.enabled = visible;
+    	// The hero view follows the active panel, not the argument; only the camera uses visible.
     	heroVizualizer.visible = panelSwitcher.shouldShowEquipPanel;
     }
     
@@ -66,24 +66,23 @@ public class StrokePanel : MonoBehaviour {
     
 	// Use this for initialization
 	void Start () {
-        TextAsset t = (TextAsset) Resources.Load("ItemGestureHints");
-        if (t == null) {
+        TextAsset hintsAsset = (TextAsset) Resources.Load("ItemGestureHints");
+        if (hintsAsset == null) {
             Debug.Log("Not readable or found");
             return;
         }
-        StringReader sr = new StringReader(t.text);
-        XmlTextReader d = new XmlTextReader(sr);
+        StringReader sr = new StringReader(hintsAsset.text);
+        XmlTextReader reader = new XmlTextReader(sr);
         // External entity resolution is turned off for the hints XML.
-        d.XmlResolver = null;
+        reader.XmlResolver = null;
         gestureSequenceByCurrency = new Dictionary<string, string>();
         spriteByCurrency 		= new Dictionary<string, string>();
-        while (d.Read()) {
-            if (d.NodeType == XmlNodeType.Element && d.Name == "Hint") {
-                string currencyTag 		= d.GetAttribute("currencyTag");
-                string strokeSprite 	= d.GetAttribute("strokeSprite");
-                string gesture			= d.GetAttribute("gesture");
-                bool ok = currencyTag != null && strokeSprite != null && gesture != null;
-                // A hint missing currencyTag throws here, because ok is never consulted.
+        while (reader.Read()) {
+            if (reader.NodeType == XmlNodeType.Element && reader.Name == "Hint") {
+                string currencyTag 		= reader.GetAttribute("currencyTag");
+                string strokeSprite 	= reader.GetAttribute("strokeSprite");
+                string gesture			= reader.GetAttribute("gesture");
+                // A hint missing currencyTag throws here, because the attributes are never checked.
                 gestureSequenceByCurrency[currencyTag] 	= gesture;
                 spriteByCurrency[currencyTag]		= strokeSprite;
             }
