@@ -21,8 +21,8 @@ public class UITexture : UIWidget
             Vector3 localScale = this.cachedTransform.localScale;
             // Scale is set to the texture size in pixels so the unit quad shows one texel per
             // pixel. For example, a 256x128 texture gets scale 256x128.
-            localScale.x = (float)mainTexture.width;
-            localScale.y = (float)mainTexture.height;
+            localScale.x = mainTexture.width;
+            localScale.y = mainTexture.height;
             localScale.z = 1f;
             this.cachedTransform.localScale = localScale;
         }
