@@ -22,21 +22,21 @@ public class UIViewport : MonoBehaviour
     {
         if (this.topLeft != null && this.bottomRight != null)
         {
-            Vector3 vector = this.sourceCamera.WorldToScreenPoint(this.topLeft.position);
-            Vector3 vector2 = this.sourceCamera.WorldToScreenPoint(this.bottomRight.position);
+            Vector3 topLeftOnScreen = this.sourceCamera.WorldToScreenPoint(this.topLeft.position);
+            Vector3 bottomRightOnScreen = this.sourceCamera.WorldToScreenPoint(this.bottomRight.position);
             // Builds a normalized viewport from the two markers' screen positions. The
             // bottom-right marker supplies the lower y because screen y grows upward.
-            Rect rect = new Rect(vector.x / (float)Screen.width, vector2.y / (float)Screen.height, (vector2.x - vector.x) / (float)Screen.width, (vector.y - vector2.y) / (float)Screen.height);
+            Rect rect = new Rect(topLeftOnScreen.x / Screen.width, bottomRightOnScreen.y / Screen.height, (bottomRightOnScreen.x - topLeftOnScreen.x) / Screen.width, (topLeftOnScreen.y - bottomRightOnScreen.y) / Screen.height);
             // Orthographic size follows the viewport's height fraction. fullSize is the size at
             // full screen height.
-            float num = this.fullSize * rect.height;
+            float size = this.fullSize * rect.height;
             if (rect != this.mCam.rect)
             {
                 this.mCam.rect = rect;
             }
-            if (this.mCam.orthographicSize != num)
+            if (this.mCam.orthographicSize != size)
             {
-                this.mCam.orthographicSize = num;
+                this.mCam.orthographicSize = size;
             }
         }
     }
