@@ -17,10 +17,10 @@ public class WatcherController : JoltKit
 
     void Start()
     {
-        GameObject Object = GameObject.Find("FightPositioner");
-        if( Object != null )
+        GameObject PositionerObject = GameObject.Find("FightPositioner");
+        if( PositionerObject != null )
         {
-            Positioner = Object.transform;
+            Positioner = PositionerObject.transform;
         }
 
         // Without a FightPositioner the camera works in world axes.
@@ -66,7 +66,6 @@ public class WatcherController : JoltKit
             }
 
             camera.fieldOfView = 12.0f;
-            bool WatchingCenter = TargetObject == Positioner;
             {
                 // The fixed offset is turned into the positioner's frame, so the view angle
                 // follows the arena's rotation.
