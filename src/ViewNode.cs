@@ -53,13 +53,13 @@ public class ViewNode : SwappableReferences
 	public void Activate()
 	{
 		wasExplicitlyActivated = true;
-		AnnexPuppet[] x = gameObject.GetComponents<AnnexPuppet>();
-		foreach(AnnexPuppet p in x)	p.AnnexNow();
+		AnnexPuppet[] annexors = gameObject.GetComponents<AnnexPuppet>();
+		foreach(AnnexPuppet annexor in annexors)	annexor.AnnexNow();
 		
 		// All other cameras lose the MainCamera tag, and any other ViewNode cameras are turned
 		// off, so this one is the only live shot.
-		Object[] cams = FindObjectsOfType(typeof(GameObject));
-		foreach(Object o in cams)
+		Object[] gameObjects = FindObjectsOfType(typeof(GameObject));
+		foreach(Object o in gameObjects)
 		{
 			Camera c = (o as GameObject).camera;
 			if(c != null && c != camera)
