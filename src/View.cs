@@ -269,16 +269,16 @@ public class View {
 						
 						SequenceProperties extra = sequenceProperties.ContainsKey(state) ? sequenceProperties[state] : defaultSequenceProperties;
 												
-						UnityEngine.AnimationState x;
+						UnityEngine.AnimationState clipState;
 						if(extra.FadeIn) {
-							x = t.animation.CrossFadeQueued(state,extra.FadeTime, QueueMode.CompleteOthers);
+							clipState = t.animation.CrossFadeQueued(state,extra.FadeTime, QueueMode.CompleteOthers);
 						} else {
-							x = t.animation.PlayQueued(state, QueueMode.CompleteOthers);
+							clipState = t.animation.PlayQueued(state, QueueMode.CompleteOthers);
 						}
 						
 						// Jumping the clip to advancedStart lets an action skip its opening
 						// frames.
-						x.time = fighter.currentAction.action.advancedStart;
+						clipState.time = fighter.currentAction.action.advancedStart;
 						// An action with infinite completion time, or one marked StateChangeOnEnd,
 						// keeps its clip and gets no default animation queued after it.
 						if(!extra.NoQueue && fighter.currentAction.action.completionTime != float.PositiveInfinity) {
@@ -463,9 +463,9 @@ public class View {
 				xform.parent = FindChild(puppetTransform,bone);
 				xform.localPosition = Vector3.zero;
 			
-				SpaceMapper ss = trigger.GetComponent<SpaceMapper>();
-				ss.findStandingCamera = false;
-				ss.sourceCamera = mainCamera.camera;
+				SpaceMapper mapper = trigger.GetComponent<SpaceMapper>();
+				mapper.findStandingCamera = false;
+				mapper.sourceCamera = mainCamera.camera;
 			}	
 			
 			currentTapTriggers = trigs.ToArray();
@@ -488,14 +488,13 @@ public class View {
 				}
 			}
 			
-			// This stays true only when every trigger is destroyed, so despite its name it means
-			// all were hit.
-			bool anyDestroyed = true;
+			// This stays true only when every trigger is destroyed, that is, when all were hit.
+			bool allDestroyed = true;
 			foreach(GameObject g in currentTapTriggers) {
-				anyDestroyed &= (g == null);
+				allDestroyed &= (g == null);
 			}
 			
-			if(anyDestroyed) {
+			if(allDestroyed) {
 				Metacontroller m = (Metacontroller) GameObject.FindObjectOfType(typeof(Metacontroller));
 				m.HandleGesture(model.currentTapSpecial.gestureCode, false);
 				
@@ -548,16 +547,15 @@ public class View {
 						if(hb.Jolt > 0) {
 							CameraController cc = mainCamera.GetComponent<CameraController>();
 							WatcherController wc = mainCamera.GetComponent<WatcherController>();
-							FarWatcherController fwh = mainCamera.GetComponent<FarWatcherController>();
+							FarWatcherController fwc = mainCamera.GetComponent<FarWatcherController>();
 							
-							Vector2 jolt;
-							jolt = new Vector2();
+							Vector2 jolt = new Vector2();
 							// The jolt pushes the camera away from the attacker's side, and the
 							// watcher cameras get 2.5 times the strength of the main one.
 							jolt.x = (attacker == model.protagonist) ? 3 : -3;
 							cc.Jolt(hb.Jolt,jolt);
 							wc.Jolt(hb.Jolt*2.5f,jolt);
-							fwh.Jolt(hb.Jolt*2.5f,jolt);
+							fwc.Jolt(hb.Jolt*2.5f,jolt);
 						}
 					}
 				}
@@ -788,10 +786,10 @@ public class View {
 					
 				} else if(xml.Name.Equals("Step") && steps != null) {
 					
-					AnimationStep as1 = new AnimationStep();
+					AnimationStep step = new AnimationStep();
 					
 					try {					
-						as1.When = float.Parse(xml.GetAttribute("When"));
+						step.When = float.Parse(xml.GetAttribute("When"));
 					}
 					catch(System.Exception) {
 						Debug.Log("Defective step found on line " + xml.LineNumber);
@@ -801,7 +799,7 @@ public class View {
 					string type = xml.GetAttribute("Type");
 					
 					try {					
-						as1.Type = typeLookup[type];
+						step.Type = typeLookup[type];
 					}
 					catch(System.Exception) {
 						Debug.Log("Defective step found on line " + xml.LineNumber);
@@ -810,13 +808,13 @@ public class View {
 					
 					// SetSpeed and StopWatch steps do not read Who, so they keep the default
 					// Actor.
-					bool needsWho = !(as1.Type == StepType.SetSpeed || 
-									  as1.Type == StepType.StopWatch);
+					bool needsWho = !(step.Type == StepType.SetSpeed || 
+									  step.Type == StepType.StopWatch);
 					if(needsWho) {
 						string who = xml.GetAttribute("Who");	
 						
 						try {
-							as1.Who = whoLookup[who];
+							step.Who = whoLookup[who];
 						}
 						catch(System.Exception) {
 							Debug.Log("Defective step found on line " + xml.LineNumber);
@@ -824,16 +822,16 @@ public class View {
 						}
 					}
 					
-					as1.What = xml.GetAttribute("What");
+					step.What = xml.GetAttribute("What");
 					
-					bool needsWhat = as1.Type == StepType.StartSequence;
+					bool needsWhat = step.Type == StepType.StartSequence;
 					
-					if(needsWhat && as1.What == null) {
+					if(needsWhat && step.What == null) {
 						Debug.Log("Defective step found on line " + xml.LineNumber + " (Missing 'What'?)");
 						continue;
 					}
 					
-					steps.Add(as1);
+					steps.Add(step);
 				} else if(xml.Name.Equals("HitBurst")) {
 					string actionTag = xml.GetAttribute("ActionTag");
 					string who = xml.GetAttribute("Who");
