@@ -271,11 +271,7 @@ namespace UnityEngine
                 foreach (Component c in x.components.ToArray())
                     if (c.awoken) Send(c, "OnDestroy");
             g.trans.SetParentRaw(null);
-            foreach (GameObject x in all)
-            {
-                x.destroyed = true;
-                foreach (Component c in x.components) c.destroyed = true;
-            }
+            foreach (GameObject x in all) Forget(x);
         }
 
         static void DestroyComponent(Component c)
@@ -291,9 +287,9 @@ namespace UnityEngine
         {
             while (pendingDestroy.Count > 0)
             {
-                Object[] list = pendingDestroy.ToArray();
+                Object[] due = pendingDestroy.ToArray();
                 pendingDestroy.Clear();
-                foreach (Object o in list) DestroyNow(o);
+                foreach (Object o in due) DestroyNow(o);
             }
             objects.RemoveAll(g => g.destroyed);
             comps.RemoveAll(c => c.destroyed);
