@@ -33,21 +33,21 @@ namespace UnityEngine
     /// `mesh` gives this filter its own copy of a shared mesh on first use (a new mesh when none is set).
     public sealed class MeshFilter : Component
     {
-        Mesh shared;
+        Mesh filterMesh;
         bool own;
 
         public Mesh mesh
         {
             get
             {
-                if (shared == null) { shared = new Mesh(); own = true; }
-                else if (!own) { shared = shared.Copy(); own = true; }
-                return shared;
+                if (filterMesh == null) { filterMesh = new Mesh(); own = true; }
+                else if (!own) { filterMesh = filterMesh.Copy(); own = true; }
+                return filterMesh;
             }
-            set { shared = value; own = false; }
+            set { filterMesh = value; own = false; }
         }
 
-        internal override void CopyFrom(Component original, Func<object, object> map) { shared = ((MeshFilter)original).shared; own = false; }
+        internal override void CopyFrom(Component original, Func<object, object> map) { filterMesh = ((MeshFilter)original).filterMesh; own = false; }
     }
 
     public sealed class Texture : Object
