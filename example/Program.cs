@@ -91,18 +91,18 @@ public static class Program {
 	}
 
 	/// <summary>Turns the words from index i on into steps; a bad step throws FormatException.</summary>
-	static List<Action> ParseSteps (string[] a, int i) {
+	static List<Action> ParseSteps (string[] args, int i) {
 		List<Action> steps = new List<Action>();
-		while (i < a.Length) {
-			string name = a[i++];
+		while (i < args.Length) {
+			string name = args[i++];
 			switch (name) {
 			case "wait":
-				float seconds = Number(a[i++]);
+				float seconds = Number(args[i++]);
 				steps.Add(() => Wait(seconds));
 				break;
 			case "down":
 			case "move":
-				Vector3 at = new Vector3(Number(a[i]), Number(a[i + 1]), 0);
+				Vector3 at = new Vector3(Number(args[i]), Number(args[i + 1]), 0);
 				i += 2;
 				bool down = name == "down";
 				steps.Add(() => Mouse(at, down || Host.mouseHeld));
@@ -111,20 +111,20 @@ public static class Program {
 				steps.Add(() => Mouse(Host.mousePosition, false));
 				break;
 			case "swipe":
-				Vector3 from = new Vector3(Number(a[i]), Number(a[i + 1]), 0);
-				Vector3 to = new Vector3(Number(a[i + 2]), Number(a[i + 3]), 0);
+				Vector3 from = new Vector3(Number(args[i]), Number(args[i + 1]), 0);
+				Vector3 to = new Vector3(Number(args[i + 2]), Number(args[i + 3]), 0);
 				i += 4;
 				steps.Add(() => Swipe(from, to));
 				break;
 			case "key":
-				string[] keys = a[i++].Split('+');
+				string[] keys = args[i++].Split('+');
 				steps.Add(() => Key(keys));
 				break;
 			case "click":
-				string target = a[i], method = a[i + 1];
+				string target = args[i], method = args[i + 1];
 				i += 2;
-				bool hasArg = i < a.Length && !StepNames.Contains(a[i]);
-				object arg = hasArg ? Arg(a[i++]) : null;
+				bool hasArg = i < args.Length && !StepNames.Contains(args[i]);
+				object arg = hasArg ? Arg(args[i++]) : null;
 				steps.Add(() => Click(target, method, hasArg, arg));
 				break;
 			default:
