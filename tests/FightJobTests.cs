@@ -64,7 +64,7 @@ public class FightJobTests {
 	}
 
 	[Fact]
-	public void Job5_TheFightRunsFromSwipesToAWinAndALoss () {
+	public void TheFightRunsFromSwipesToAWinAndALoss () {
 		TestWorld.Fresh();
 		List<string> l = Run(null, DojoThenForest);
 
@@ -101,7 +101,7 @@ public class FightJobTests {
 	}
 
 	[Fact]
-	public void Job6_TheFightIsAnnouncedAndHeard () {
+	public void TheFightIsAnnouncedAndHeard () {
 		TestWorld.Fresh();
 		List<string> l = Run(null, DojoThenForest);
 
@@ -132,7 +132,7 @@ public class FightJobTests {
 	}
 
 	[Fact]
-	public void Job7_PauseExitAndTheItemButtonsWork () {
+	public void PauseExitAndTheItemButtonsWork () {
 		TestWorld.Fresh();
 		string dir = ExampleRun.NewDataDir();
 		// Pause is ignored in training; after the flurry, the potion button's swipe; pause and resume; the win.
@@ -159,7 +159,7 @@ public class FightJobTests {
 	}
 
 	[Fact]
-	public void Job8_TheDojoTrainsUntilNewGamePlus () {
+	public void TheDojoTrainsUntilNewGamePlus () {
 		TestWorld.Fresh();
 		string dir = ExampleRun.NewDataDir();
 		// Wrong gestures on the strike and block cards (a dodge, a strike) are dropped, and the block card waits.

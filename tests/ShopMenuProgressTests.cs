@@ -27,7 +27,7 @@ public class ShopMenuProgressTests {
 	}
 
 	[Fact]
-	public void Job10ItemShopBuysSellsEquipsPractisesAndLeaves () {
+	public void ItemShopBuysSellsEquipsPractisesAndLeaves () {
 		TestWorld.Fresh();
 		string data = DataWithPoints(1050, 0);
 		Run(data, ToDojo);
@@ -68,7 +68,7 @@ public class ShopMenuProgressTests {
 	}
 
 	[Fact]
-	public void Job11MenuTogglesAndStoresSettingsShowsResetPanelMessagesAndAbout () {
+	public void MenuTogglesAndStoresSettingsShowsResetPanelMessagesAndAbout () {
 		TestWorld.Fresh();
 		string data = ExampleRun.NewDataDir();
 		List<string> lines = Run(data, "wait 1 click Menu OnMusicToggle click Menu OnSoundToggle wait 0.3"
@@ -94,7 +94,7 @@ public class ShopMenuProgressTests {
 	}
 
 	[Fact]
-	public void Job12MusicCrossFadesByEventAndFollowsItsToggle () {
+	public void MusicCrossFadesByEventAndFollowsItsToggle () {
 		TestWorld.Fresh();
 		string data = ExampleRun.NewDataDir();
 		List<string> lines = Run(data, "wait 1 click Menu OnStoryModeTap wait 2.5 click Menu OnMusicToggle wait 0.5 click Menu OnMusicToggle wait 10");
@@ -117,7 +117,7 @@ public class ShopMenuProgressTests {
 	}
 
 	[Fact]
-	public void Job13ProgressIsSavedReadBackAndReset () {
+	public void ProgressIsSavedReadBackAndReset () {
 		TestWorld.Fresh();
 		string data = DataWithPoints(1000, 300);
 		// A fresh start: two free potions. The About event's launch saves what the shop spent.

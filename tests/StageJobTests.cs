@@ -33,7 +33,7 @@ public class StageJobTests {
 	}
 
 	[Fact]
-	public void Job1BootComesUpOnceGoesToOpeningThenToTheRecordedStage () {
+	public void BootComesUpOnceGoesToOpeningThenToTheRecordedStage () {
 		TestWorld.Fresh();
 		string data = ExampleRun.NewDataDir();
 		List<string> lines = Run(data, "wait 1 click Menu OnStoryModeTap wait 8");
@@ -58,7 +58,7 @@ public class StageJobTests {
 	}
 
 	[Fact]
-	public void Job2OpeningWaitsForBeginThenPlaysTheIntroAndLoadsTheFirstStage () {
+	public void OpeningWaitsForBeginThenPlaysTheIntroAndLoadsTheFirstStage () {
 		TestWorld.Fresh();
 		List<string> lines = Run(null, "wait 6");
 		ExampleRun.InOrder(lines, "scene: Opening", "label StoryModeLabel: Begin", "view: IntroCamera", "end: scene Opening, points 0");
@@ -72,7 +72,7 @@ public class StageJobTests {
 	}
 
 	[Fact]
-	public void Job3StagesChooseTheirEntryLaunchEachEventAndLoadBehindTheLoadingScreen () {
+	public void StagesChooseTheirEntryLaunchEachEventAndLoadBehindTheLoadingScreen () {
 		TestWorld.Fresh();
 		List<string> lines = journey.Value;
 		int forest = ExampleRun.InOrder(lines,
@@ -98,7 +98,7 @@ public class StageJobTests {
 	}
 
 	[Fact]
-	public void Job4CutsceneShotsFireTheirScriptsAndHandOverToTheNextEvent () {
+	public void CutsceneShotsFireTheirScriptsAndHandOverToTheNextEvent () {
 		TestWorld.Fresh();
 		List<string> lines = journey.Value;
 		ExampleRun.InOrder(lines, "view: DojoWide", "sound: gong", "sound: windChimes", "view: DojoChallenge",
@@ -116,7 +116,7 @@ public class StageJobTests {
 	}
 
 	[Fact]
-	public void Job9StandingExitsAndPickupsFollowTheirFilters () {
+	public void StandingExitsAndPickupsFollowTheirFilters () {
 		TestWorld.Fresh();
 		List<string> lines = journey.Value;
 		int won = ExampleRun.InOrder(lines, "view: StandingCamera", "sound: coin", "text: You found 50 gold.", "sound: clink",
