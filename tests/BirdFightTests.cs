@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 14's rules, in process: damage through the stand-in's trigger overlaps, the bird's reaction
+/// The bird fight's rules, in process: damage through the stand-in's trigger overlaps, the bird's reaction
 /// to it, the camera's place, and the fight's result passed to GameEvents.
 /// </summary>
 public class BirdFightTests {

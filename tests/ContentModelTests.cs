@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// Job 1 (content): ContentModelLoader reads ContentModel.xml; and the loader's rules.
+/// ContentModelLoader reads ContentModel.xml; and the loader's rules.
 public class ContentModelTests {
 	static ContentModelLoader NewLoader (params Animation[] animations) {
 		ContentModelLoader loader = new GameObject().AddComponent<ContentModelLoader>();

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Rules of items, points and saved progress (jobs 10 and 13) through CurrencyModel, GlobalModel,
+/// Rules of items, points and saved progress through CurrencyModel, GlobalModel,
 /// ItemPurchaser and NewGamePlus.
 /// </summary>
 public class CurrencyTests {

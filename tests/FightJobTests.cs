@@ -6,8 +6,8 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// The fight jobs seen in runs of the example (seed 1): the fight (5), its presentation (6), its controls (7) and
-/// the Dojo's training (8). Gestures come from the arrow keys, since in editor mode every mouse down is also a tap.
+/// The fight seen in runs of the example (seed 1): its course, its presentation, its controls and
+/// the Dojo's training. Gestures come from the arrow keys, since in editor mode every mouse down is also a tap.
 /// </summary>
 public class FightJobTests {
 	/// <summary>From a new game to the Dojo's six cards, each answered: any, strike, block, dodge, parry, any.</summary>

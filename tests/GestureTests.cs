@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 16: the fight's NewGesture and the shop's OldGesture, fed left-mouse drags through the
+/// The fight's NewGesture and the shop's OldGesture, fed left-mouse drags through the
 /// stand-in's input (screen 800x480, so the 0.05 deadzone is 24 pixels).
 /// </summary>
 public class GestureTests {

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// Job 15: the fight state written to a stream and read back into fresh fighters.
+/// The fight state written to a stream and read back into fresh fighters.
 public class ModelStreamTests {
 	static Model NewModel (ContentModel cm, string heroTag, string foeTag) {
 		Model model = new Model();

@@ -4,7 +4,7 @@ using System.IO;
 using Xunit;
 
 /// <summary>
-/// Jobs 10-13 seen in runs of the example: the item shop; the menu, settings and About page; the
+/// Seen in runs of the example: the item shop; the menu, settings and About page; the
 /// music; saved progress across runs. A run that ends in a stage's cutscene (ToDojo) records the stage; the
 /// next boots into it and stands after its return cutscene (8 s; Stages.cs lists the clicks there).
 /// </summary>

@@ -4,7 +4,7 @@ using System.IO;
 using Xunit;
 
 /// <summary>
-/// Jobs 1 (boot), 2 (opening), 3 (stage flow), 4 (cutscenes) and 9 (standing) seen in runs of the example.
+/// Boot, the opening, the stage flow, cutscenes and standing seen in runs of the example.
 /// Most read one journey, run once: the opening, the Dojo, the Forest, New Game+ and the Dojo again.
 /// </summary>
 public class StageJobTests {

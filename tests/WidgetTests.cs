@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 17: the NGUI widgets kept in src (UITexture, UITiledSprite, UIViewport).</summary>
+/// <summary>The NGUI widgets kept in src (UITexture, UITiledSprite, UIViewport).</summary>
 public class WidgetTests {
 	/// <summary>Sets the sprite's inner rect, which only subclasses reach.</summary>
 	public class TiledProbe : UITiledSprite {
