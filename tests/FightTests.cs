@@ -9,7 +9,7 @@ using Xunit;
 /// The fight seen in runs of the example (seed 1): its course, its presentation, its controls and
 /// the Dojo's training. Gestures come from the arrow keys, since in editor mode every mouse down is also a tap.
 /// </summary>
-public class FightJobTests {
+public class FightTests {
 	/// <summary>From a new game to the Dojo's six cards, each answered: any, strike, block, dodge, parry, any.</summary>
 	const string Training = "wait 1 click Menu OnStoryModeTap wait 16 key RightArrow wait 1.5 key RightArrow wait 2.5"
 		+ " key DownArrow wait 2.5 key LeftArrow wait 2.5 key UpArrow wait 2.5 key RightArrow wait 2";

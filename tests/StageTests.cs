@@ -7,7 +7,7 @@ using Xunit;
 /// Boot, the opening, the stage flow, cutscenes and standing seen in runs of the example.
 /// Most read one journey, run once: the opening, the Dojo, the Forest, New Game+ and the Dojo again.
 /// </summary>
-public class StageJobTests {
+public class StageTests {
 	static List<string> Run (string data, string steps) {
 		return ExampleRun.Run(data, steps.Split(' ', StringSplitOptions.RemoveEmptyEntries));
 	}
