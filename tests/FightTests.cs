@@ -69,8 +69,8 @@ public class FightTests {
 		List<string> l = Run(null, DojoThenForest);
 
 		// A strike, then its combo once it lands: 0.12 scaled by the hero's strike skill, paid once at 100 a point.
-		int t = At(l, "text: Training is over");
-		int combo = At(l, "hero strikeCombo", t);
+		int over = At(l, "text: Training is over");
+		int combo = At(l, "hero strikeCombo", over);
 		Assert.Contains("hero strike 1.00 | trainer - 1.00", FightBefore(l, combo));
 		Assert.Contains("trainer hitReaction 0.84", l[combo]);
 		Assert.Equal(16, Points(l[combo]) - Points(FightBefore(l, combo)));
@@ -78,25 +78,25 @@ public class FightTests {
 		At(l, "trainer enemyHeal", combo);
 
 		// The win reloads the stage, whose exit to the Forest the win opened.
-		int win = At(l, "| Win |", t);
+		int win = At(l, "| Win |", over);
 		At(l, "scene: 02 Forest", At(l, "scene: 01 Dojo", win));
 
 		// The brigand freezes, poisons, taunts after its swing, and guards and counters a strike.
-		int f = At(l, "brigand - 1.00 | RoundPending", win);
-		At(l, "hero frozen", f);
-		At(l, "brigand enemyPoison", f);
-		int taunt = At(l, "brigand enemyTaunt", f);
+		int forest = At(l, "brigand - 1.00 | RoundPending", win);
+		At(l, "hero frozen", forest);
+		At(l, "brigand enemyPoison", forest);
+		int taunt = At(l, "brigand enemyTaunt", forest);
 		Assert.Contains("brigand enemyStrike", FightBefore(l, taunt));
-		int thud = At(l, "sound: blockThud", At(l, "brigand enemyBlock", f));
+		int thud = At(l, "sound: blockThud", At(l, "brigand enemyBlock", forest));
 		Assert.Equal("label PointLabel: +2", l[thud - 1]);
 		Assert.Contains("brigand enemyStrike", l[At(l, "sound: whoosh", thud) + 1]);
 
 		// The loss keeps a quarter of the points won in the fight, and goes back to the stage.
 		int lose = At(l, "| Lose |", thud);
-		int pending = Points(FightBefore(l, lose)) - Points(l[f]);
+		int pending = Points(FightBefore(l, lose)) - Points(l[forest]);
 		Assert.True(pending > 0);
 		Assert.Equal("label AnnounceLabel: +" + pending / 4 + " gold", l[lose - 2]);
-		Assert.Equal(Points(l[f]) + pending / 4, Points(l[lose]));
+		Assert.Equal(Points(l[forest]) + pending / 4, Points(l[lose]));
 		At(l, "scene: 02 Forest", lose);
 	}
 
@@ -112,8 +112,8 @@ public class FightTests {
 		Assert.Equal(Time(l[cam + 1]) + 2f, Time(l[cam + 2]), 2);
 
 		// A strike's start and hit sounds; the combo's swing sounds 0.2 s after it starts, then its points and hit.
-		int t = At(l, "text: Training is over");
-		int strike = At(l, "hero strike", t);
+		int over = At(l, "text: Training is over");
+		int strike = At(l, "hero strike", over);
 		Assert.Equal("sound: whoosh", l[strike - 1]);
 		int combo = At(l, "hero strikeCombo", strike);
 		Assert.Equal("sound: hit", l[combo - 1]);
@@ -124,7 +124,7 @@ public class FightTests {
 		Assert.Equal("sound: heavyHit", l[hit + 2]);
 
 		// A fall and "+N gold!" on the win, N being the fight's points; a plain "+N gold" on the loss.
-		int win = At(l, "| Win |", t);
+		int win = At(l, "| Win |", over);
 		Assert.Equal(new[] { "label AnnounceLabel: +" + Points(l[win]) + " gold!", "sound: fall" }, l.GetRange(win - 2, 2));
 		Assert.Equal("label PointLabel: +2", l[At(l, "sound: blockThud", win) - 1]);
 		int lose = At(l, "| Lose |", win);
