@@ -205,25 +205,25 @@ public class StageFlowTests {
 		});
 		Host.LoadFirstScene();
 
-		Transform b = PuppetSwapper.swapPuppet(hero.transform, model, true);
-		Assert.Equal("Model(Clone)", b.name);
-		Assert.Same(b, shot.position1);
-		Assert.Same(b.FindChild("hips/ribs"), shot.target1);
+		Transform figure = PuppetSwapper.swapPuppet(hero.transform, model, true);
+		Assert.Equal("Model(Clone)", figure.name);
+		Assert.Same(figure, shot.position1);
+		Assert.Same(figure.FindChild("hips/ribs"), shot.target1);
 		Assert.NotNull(shot.target1);
 		Assert.Same(other.transform, shot.target2);
-		Assert.Same(b.FindChild("hips"), move.objectToMove);
+		Assert.Same(figure.FindChild("hips"), move.objectToMove);
 		Assert.Same(other.transform, annex.puppets[0]);
-		Assert.Same(b, annex.puppets[1]);
-		Assert.Same(b, standing.puppetRoot);
-		Assert.Equal(new Vector3(3, 0, 1), b.position);
-		Assert.NotNull(b.animation.GetClip("idle"));
+		Assert.Same(figure, annex.puppets[1]);
+		Assert.Same(figure, standing.puppetRoot);
+		Assert.Equal(new Vector3(3, 0, 1), figure.position);
+		Assert.NotNull(figure.animation.GetClip("idle"));
 		Host.Frame();
 		Assert.True(hero == null);
 
 		// The new figure is a root object; it is swapped in turn.
-		Transform c = PuppetSwapper.swapPuppet(b, model, true);
-		Assert.Same(c, shot.position1);
-		Assert.Same(c.FindChild("hips/ribs"), shot.target1);
+		Transform nextFigure = PuppetSwapper.swapPuppet(figure, model, true);
+		Assert.Same(nextFigure, shot.position1);
+		Assert.Same(nextFigure.FindChild("hips/ribs"), shot.target1);
 	}
 
 	[Fact]
