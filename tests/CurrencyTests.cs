@@ -165,14 +165,14 @@ public class CurrencyTests {
 		Assert.Equal(1, g.currencies.getCurrency("lifepotion")); // no second freebies
 	}
 
-	static GameObject Button (string name) {
+	static GameObject Obj (string name) {
 		GameObject o = new GameObject();
 		o.name = name;
 		return o;
 	}
 
 	static UILabel Label (string name) {
-		return Button(name).AddComponent<UILabel>();
+		return Obj(name).AddComponent<UILabel>();
 	}
 
 	[Fact]
@@ -181,23 +181,23 @@ public class CurrencyTests {
 		LoadShop();
 		NewGamePlus.refresh();
 		Host.RegisterScene("Item Shop", () => {
-			GameObject hints = Button("StrokePanel");
+			GameObject hints = Obj("StrokePanel");
 			hints.AddComponent<OldGesture>();
 			StrokePanel strokes = hints.AddComponent<StrokePanel>();
-			ItemPurchaser ip = Button("charm").AddComponent<ItemPurchaser>();
+			ItemPurchaser ip = Obj("charm").AddComponent<ItemPurchaser>();
 			ip.currencyGroupTag = "charm";
 			ip.strokePanel = strokes;
 			ip.nameLabel = Label("name");
 			ip.descriptionLabel = Label("description");
 			ip.costLabel = Label("cost");
 			ip.purchasedLabel = Label("purchased");
-			ip.equipButton = Button("equip");
-			ip.equipped = Button("equipped");
-			ip.buyButton = Button("buy");
-			ip.sell = Button("sell");
-			ip.practiceButton = Button("practice");
+			ip.equipButton = Obj("equip");
+			ip.equipped = Obj("equipped");
+			ip.buyButton = Obj("buy");
+			ip.sell = Obj("sell");
+			ip.practiceButton = Obj("practice");
 		});
-		GameObject kit = Button("GameEvents");
+		GameObject kit = Obj("GameEvents");
 		kit.AddComponent<LoadingState>();
 		kit.AddComponent<GameEvents>();
 		GlobalModel g = GlobalModel.singleton;
