@@ -97,18 +97,18 @@ public static class BootScene {
 		Camera menuCamera = Build.UICam("MenuCamera", m);
 		Transform pivot = Build.Obj("HidePivot", m).transform;
 
-		GameObject pauseButton = Button("PauseButton", pivot, new Vector3(0.9f, 0.85f, 0));
-		GameObject itemButton = Button("ItemButton", pivot, new Vector3(0.7f, 0.85f, 0));
+		GameObject pauseButton = Build.Button("PauseButton", pivot, new Vector3(0.9f, 0.85f, 0));
+		GameObject itemButton = Build.Button("ItemButton", pivot, new Vector3(0.7f, 0.85f, 0));
 		GameObject menuRoot = Build.Obj("MenuRoot", pivot);
-		UILabel storyLabel = Build.Label("StoryModeLabel", Button("StoryButton", menuRoot.transform, new Vector3(0, 0.4f, 0)).transform);
-		UILabel musicLabel = Build.Label("MusicToggleLabel", Button("MusicButton", menuRoot.transform, new Vector3(0, 0.15f, 0)).transform);
-		UILabel soundLabel = Build.Label("SoundToggleLabel", Button("SoundButton", menuRoot.transform, new Vector3(0, -0.1f, 0)).transform);
-		Button("AboutButton", menuRoot.transform, new Vector3(0, -0.35f, 0));
-		GameObject resetButton = Button("ResetButton", pivot, new Vector3(0, -0.6f, 0));
+		UILabel storyLabel = Build.Label("StoryModeLabel", Build.Button("StoryButton", menuRoot.transform, new Vector3(0, 0.4f, 0)).transform);
+		UILabel musicLabel = Build.Label("MusicToggleLabel", Build.Button("MusicButton", menuRoot.transform, new Vector3(0, 0.15f, 0)).transform);
+		UILabel soundLabel = Build.Label("SoundToggleLabel", Build.Button("SoundButton", menuRoot.transform, new Vector3(0, -0.1f, 0)).transform);
+		Build.Button("AboutButton", menuRoot.transform, new Vector3(0, -0.35f, 0));
+		GameObject resetButton = Build.Button("ResetButton", pivot, new Vector3(0, -0.6f, 0));
 		GameObject resetPanel = Build.Obj("ResetPanel", pivot);
-		Button("ResetHardButton", resetPanel.transform, new Vector3(-0.3f, 0, 0));
-		Button("ResetSoftButton", resetPanel.transform, new Vector3(0.3f, 0, 0));
-		GameObject resetCancel = Button("ResetCancelButton", pivot, new Vector3(0, -0.3f, 0));
+		Build.Button("ResetHardButton", resetPanel.transform, new Vector3(-0.3f, 0, 0));
+		Build.Button("ResetSoftButton", resetPanel.transform, new Vector3(0.3f, 0, 0));
+		GameObject resetCancel = Build.Button("ResetCancelButton", pivot, new Vector3(0, -0.3f, 0));
 
 		Build.Add<Menu>(menuObject, menu => {
 			menu.camera = menuCamera;
@@ -123,12 +123,6 @@ public static class BootScene {
 			menu.soundToggleLabel = soundLabel;
 			menu.storyModeLabel = storyLabel;
 		});
-	}
-
-	static GameObject Button (string name, Transform parent, Vector3 position) {
-		GameObject b = Build.Obj(name, parent, position);
-		Build.Box(b, new Vector3(0.4f, 0.15f, 0.1f));
-		return b;
 	}
 
 	// ---- the printed lines ----

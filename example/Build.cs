@@ -9,6 +9,7 @@
 //   Camera cam = Build.Cam("Main Camera", parent, position, lookAt, fov: 50, tag: "MainCamera");
 //   Camera ui = Build.UICam("HUDCamera", parent);                  // an orthographic camera
 //   Build.Box(go, size, center);                                    // a BoxCollider
+//   GameObject b = Build.Button("Name", parent, localPosition);   // a menu or shop button
 //   Build.Anim(go, "idle", "hit");                                  // an Animation with clips from Assets.Clip
 //   UILabel label = Build.Label("PointLabel", parent);              // an NGUI label on a new object
 //   AnimationCurve ease = Build.Ease();                             // a 0..1 curve, e.g. ViewNode.easingCurve
@@ -70,6 +71,13 @@ public static class Build {
 		box.size = size;
 		box.center = center;
 		return box;
+	}
+
+	/// <summary>A menu or shop button: an object with a 0.4 x 0.15 box collider that a tap can hit.</summary>
+	public static GameObject Button (string name, Transform parent, Vector3 position) {
+		GameObject b = Obj(name, parent, position);
+		Box(b, new Vector3(0.4f, 0.15f, 0.1f));
+		return b;
 	}
 
 	/// <summary>An Animation holding the named clips (Assets.Clip); the first is its default clip; nothing plays by itself.</summary>

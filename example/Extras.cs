@@ -64,7 +64,7 @@ public static class Extras {
 		GameObject flash = Build.Obj("FlashSprite", strokeObject.transform);
 		flash.AddComponent<UISprite>().spriteName = "flash";
 		Flasher flasher = flash.AddComponent<Flasher>();
-		Button("CloseButton", strokeObject.transform, new Vector3(0.8f, 0.8f, 0));
+		Build.Button("CloseButton", strokeObject.transform, new Vector3(0.8f, 0.8f, 0));
 		StrokePanel strokePanel = Build.Add<StrokePanel>(strokeObject, s => {
 			s.strokeIcon = strokeIcon;
 			s.flasher = flasher;
@@ -86,16 +86,16 @@ public static class Extras {
 
 		// Its buttons (ItemsTab, EquipTab, DoneButton) send to the PanelSwitch object.
 		GameObject switchObject = Build.Obj("PanelSwitch", ui);
-		Button("ItemsTab", switchObject.transform, new Vector3(-0.6f, 0.8f, 0));
-		Button("EquipTab", switchObject.transform, new Vector3(-0.2f, 0.8f, 0));
-		Button("DoneButton", switchObject.transform, new Vector3(0.8f, 0.8f, 0));
+		Build.Button("ItemsTab", switchObject.transform, new Vector3(-0.6f, 0.8f, 0));
+		Build.Button("EquipTab", switchObject.transform, new Vector3(-0.2f, 0.8f, 0));
+		Build.Button("DoneButton", switchObject.transform, new Vector3(0.8f, 0.8f, 0));
 		PanelSwitch panelSwitch = Build.Add<PanelSwitch>(switchObject, s => {
 			s.listPopulator = list;
 			s.scroller = scroller;
 			s.heroVisualizer = heroVisualizer;
 		});
 		strokePanel.panelSwitcher = panelSwitch;
-		Build.Add<GoToGoldStore>(Button("GoldShopButton", ui, new Vector3(0.4f, 0.8f, 0)));
+		Build.Add<GoToGoldStore>(Build.Button("GoldShopButton", ui, new Vector3(0.4f, 0.8f, 0)));
 
 		Camera heroView = heroCamera.camera;
 		Lines(() => ShopLine(panelSwitch), () => HeroLine(heroVisualizer), () => PracticeLine(strokePanel, flash.GetComponent<UISprite>()),
@@ -116,11 +116,11 @@ public static class Extras {
 			i.nameLabel = nameLabel;
 			i.costLabel = costLabel;
 			i.purchasedLabel = purchasedLabel;
-			i.buyButton = Button("BuyButton", p, new Vector3(-0.25f, -0.3f, 0));
-			i.sell = Button("SellButton", p, new Vector3(0.25f, -0.3f, 0));
-			i.equipButton = Button("EquipButton", p, new Vector3(-0.25f, -0.45f, 0));
+			i.buyButton = Build.Button("BuyButton", p, new Vector3(-0.25f, -0.3f, 0));
+			i.sell = Build.Button("SellButton", p, new Vector3(0.25f, -0.3f, 0));
+			i.equipButton = Build.Button("EquipButton", p, new Vector3(-0.25f, -0.45f, 0));
 			i.equipped = Build.Obj("EquippedMark", p, new Vector3(-0.25f, -0.45f, 0));
-			i.practiceButton = Button("PracticeButton", p, new Vector3(0.25f, -0.45f, 0));
+			i.practiceButton = Build.Button("PracticeButton", p, new Vector3(0.25f, -0.45f, 0));
 		});
 		panel.AddComponent<UIDragObject>();
 		return panel;
@@ -130,9 +130,9 @@ public static class Extras {
 		GameObject page = Build.Obj("AboutPage");
 		Build.UICam("AboutCamera", page.transform);
 		// The buttons send to AboutPage.
-		Button("RateButton", page.transform, new Vector3(-0.4f, -0.2f, 0));
-		Button("FacebookButton", page.transform, new Vector3(0.4f, -0.2f, 0));
-		Button("ReturnButton", page.transform, new Vector3(0, -0.6f, 0));
+		Build.Button("RateButton", page.transform, new Vector3(-0.4f, -0.2f, 0));
+		Build.Button("FacebookButton", page.transform, new Vector3(0.4f, -0.2f, 0));
+		Build.Button("ReturnButton", page.transform, new Vector3(0, -0.6f, 0));
 		Build.Add<AboutPageHandler>(page, a => {
 			a.androidRateURL = "https://example.com/rate";
 			a.iOSRateURL = "https://example.com/rate-ios";
@@ -244,12 +244,6 @@ public static class Extras {
 	}
 
 	// ---- helpers ----
-
-	static GameObject Button (string name, Transform parent, Vector3 position) {
-		GameObject b = Build.Obj(name, parent, position);
-		Build.Box(b, new Vector3(0.4f, 0.15f, 0.1f));
-		return b;
-	}
 
 	/// <summary>Adds a "Lines" object printing each source's text whenever it changes.</summary>
 	static LinePrinter Lines (params Func<string>[] sources) {
