@@ -17,8 +17,8 @@ public class PanelSwitch : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-		PointStoreEvent p = (PointStoreEvent) GameEvents.Singleton.currentEvent;
-        currencyModel = p.currencyModel;
+		PointStoreEvent storeEvent = (PointStoreEvent) GameEvents.Singleton.currentEvent;
+        currencyModel = storeEvent.currencyModel;
         
         scrollerZeroPoint = scroller.localPosition;
         

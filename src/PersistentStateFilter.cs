@@ -87,18 +87,18 @@ public class PersistentStateFilter : MonoBehaviour {
     /// Combines every filter on the object. With no filters it returns defaultValue; an And over
     /// filters starts true, an Or starts false.
     /// </summary>
-    public static bool pollFilters( GameObject go, FilterOp fao, bool defaultValue ) {
+    public static bool pollFilters( GameObject go, FilterOp op, bool defaultValue ) {
         PersistentStateFilter[] psfs = go.GetComponents<PersistentStateFilter>();
         bool result = false;
 
         if ( psfs.Length > 0 ) {
-            if ( fao == FilterOp.And ) {
+            if ( op == FilterOp.And ) {
                 result = true;
                 foreach ( PersistentStateFilter psf in psfs ) {
                     result &= psf.state;
                 }
             }
-            else if ( fao == FilterOp.Or ) {
+            else if ( op == FilterOp.Or ) {
                 result = false;
                 foreach ( PersistentStateFilter psf in psfs ) {
                     result |= psf.state;

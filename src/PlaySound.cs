@@ -7,9 +7,9 @@ public class PlaySound : EventScript
 	{
 		GameObject sound = new GameObject();
 		sound.AddComponent<AudioSource>();
-		AudioSource ass = sound.GetComponent<AudioSource>();
-		ass.clip = clip;
-		ass.Play();
+		AudioSource audioSource = sound.GetComponent<AudioSource>();
+		audioSource.clip = clip;
+		audioSource.Play();
 		// The clip plays on a new, unparented object, so the sound outlives this script's object.
 		sound.AddComponent<PlaySoundThenOffSelf>();
 	}

@@ -21,13 +21,13 @@ public class PlayerMonitor
     /// The denominator is always HistoryRange, even before that many attacks are recorded; for
     /// example 1 match out of 2 attacks gives 1/3.
     /// </summary>
-    public Rational GetRecentPrevalenceOfDomain(string s)
+    public Rational GetRecentPrevalenceOfDomain(string domain)
     {
         Rational r = new Rational();
         r.Denominator = HistoryRange;
         foreach (FightAction fa in LastPlayerAttacks)
         {
-            r.Numerator += fa.domain.Equals(s) ? 1 : 0;
+            r.Numerator += fa.domain.Equals(domain) ? 1 : 0;
         }
         return r;
     }
@@ -37,14 +37,14 @@ public class PlayerMonitor
         // justStarted keeps one action from being counted on several frames.
         if (model.protagonist.currentAction != null && model.protagonist.currentAction.justStarted())
         {
-            FightAction a = model.protagonist.currentAction.action;
-            if (a.IsAttack())
+            FightAction action = model.protagonist.currentAction.action;
+            if (action.IsAttack())
             {
                 if (LastPlayerAttacks.Count >= HistoryRange)
                 {
                     LastPlayerAttacks.RemoveAt(0);
                 }
-                LastPlayerAttacks.Add(a);
+                LastPlayerAttacks.Add(action);
             }
         }
     }
