@@ -40,7 +40,7 @@ public class PointAwarder {
         if ( !observedHits.Contains( record ) ) {
             observedHits.Add( record );
             // For example, a strength of 0.5 with a reward of 200 gives +100.
-            float choppedPoints = (float) record.effectiveStrength * baseReward;
+            float choppedPoints = record.effectiveStrength * baseReward;
             int points = Mathf.RoundToInt( choppedPoints );
             string pointsString = "+" + points.ToString();
             record.announcement = pointsString ;

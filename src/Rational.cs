@@ -7,17 +7,17 @@ public struct Rational {
     public float AsFloat() {
         // Float division, so 1/3 gives about 0.333 rather than 0; a zero Denominator yields
         // infinity or NaN.
-        return (float) ( Numerator / (float) Denominator );
+        return Numerator / (float) Denominator;
     }
 
-    public static int operator *( int x, Rational d ) {
+    public static int operator *( int x, Rational fraction ) {
         // Multiplies before dividing in integers, so 10 * 1/3 gives 3 and the result truncates
         // toward zero.
-        return x * d.Numerator / d.Denominator;
+        return x * fraction.Numerator / fraction.Denominator;
     }
 
-    public static float operator *( float x, Rational d ) {
-        return x * d.AsFloat();
+    public static float operator *( float x, Rational fraction ) {
+        return x * fraction.AsFloat();
     }
 
     public int Numerator;
