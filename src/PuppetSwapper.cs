@@ -26,30 +26,30 @@ public class PuppetSwapper : MonoBehaviour
 	{
 		CurrencyModel currencies = GlobalModel.singleton.currencies;
 		
-		Object proto;
+		Object heroPrefab;
 		ActionFigure figure;
 		PrefabProvider.singleton.providePrefabs(PrefabProvider.singleton.heroTag, ref currencies, out figure);
-		PrefabProvider.singleton.providePrefabs(figure, out proto);
+		PrefabProvider.singleton.providePrefabs(figure, out heroPrefab);
 
-		Transform foo = (Instantiate(proto) as GameObject).transform;
-		prepAnimation(foo);
-		if(attachables) View.HandleAttachables(foo, currencies);
-		protagonist = foo;		
+		Transform hero = (Instantiate(heroPrefab) as GameObject).transform;
+		prepAnimation(hero);
+		if(attachables) View.HandleAttachables(hero, currencies);
+		protagonist = hero;		
 		
 		// antagonist
 		if(LocalFightConfiguration.singleton != null)
 		{
-			Object proto2;
-			ActionFigure figure2;
+			Object enemyPrefab;
+			ActionFigure enemyFigure;
 			// The enemy gets a fresh CurrencyModel, so the hero's currencies never dress the
 			// enemy.
 			CurrencyModel newCurrencies = new CurrencyModel();
-			PrefabProvider.singleton.providePrefabs(LocalFightConfiguration.singleton.enemyTag, ref newCurrencies, out figure2);
-			PrefabProvider.singleton.providePrefabs(figure2, out proto2);
-			Transform bar = (Instantiate(proto2) as GameObject).transform;
-			prepAnimation(bar);
-			if(attachables) View.HandleAttachables(bar, newCurrencies);
-			antagonist = bar;
+			PrefabProvider.singleton.providePrefabs(LocalFightConfiguration.singleton.enemyTag, ref newCurrencies, out enemyFigure);
+			PrefabProvider.singleton.providePrefabs(enemyFigure, out enemyPrefab);
+			Transform enemy = (Instantiate(enemyPrefab) as GameObject).transform;
+			prepAnimation(enemy);
+			if(attachables) View.HandleAttachables(enemy, newCurrencies);
+			antagonist = enemy;
 		}
 		
 		// A puppet whose figure was not built (no fight configuration, so no antagonist) is left
@@ -58,13 +58,13 @@ public class PuppetSwapper : MonoBehaviour
 		foreach(Object o in puppets)
 		{
 			Puppet p = (Puppet)o;
-			Transform x = null;
-			if(p.Who == Puppet.IWho.Protagonist) x = protagonist;
-			else if(p.Who == Puppet.IWho.Antagonist) x = antagonist;
-			if(x != null)
+			Transform replacement = null;
+			if(p.Who == Puppet.IWho.Protagonist) replacement = protagonist;
+			else if(p.Who == Puppet.IWho.Antagonist) replacement = antagonist;
+			if(replacement != null)
 			{
 				Transform[] swapees = {p.transform};
-				PuppetSwapper.swapAllInScene(swapees, x);
+				PuppetSwapper.swapAllInScene(swapees, replacement);
 			}
 		}
 	}
@@ -80,63 +80,63 @@ public class PuppetSwapper : MonoBehaviour
 	
 	public static void swapAllInScene(Transform[] swapees, ActionFigure figure, CurrencyModel currencies)
 	{
-		Object main; 
-		PrefabProvider.singleton.providePrefabs(figure, out main);
+		Object prefab; 
+		PrefabProvider.singleton.providePrefabs(figure, out prefab);
 		
-		foreach(Transform a in swapees)
+		foreach(Transform swapee in swapees)
 		{
-			Transform b = swapPuppet(a, main, false);
-			View.HandleAttachables(b, currencies);
-			b.gameObject.SetActiveRecursively(a.gameObject.active);
-			Object.Destroy(a.gameObject);
+			Transform replacement = swapPuppet(swapee, prefab, false);
+			View.HandleAttachables(replacement, currencies);
+			replacement.gameObject.SetActiveRecursively(swapee.gameObject.active);
+			Object.Destroy(swapee.gameObject);
 		}
 	}
 	
-	public static Transform swapPuppet(Transform a, Object _b, bool deleteOriginal)
+	public static Transform swapPuppet(Transform original, Object prefab, bool deleteOriginal)
 	{	
-		Transform b = (Instantiate(_b) as GameObject).transform;
-		if(b.animation != null) DestroyImmediate(b.gameObject.GetComponent<Animation>());
-		b.gameObject.AddComponent<Animation>();
+		Transform replacement = (Instantiate(prefab) as GameObject).transform;
+		if(replacement.animation != null) DestroyImmediate(replacement.gameObject.GetComponent<Animation>());
+		replacement.gameObject.AddComponent<Animation>();
 		
-		swapPuppet(a, b);
+		swapPuppet(original, replacement);
 		
 		if(deleteOriginal) 
-			Destroy(a.gameObject);
+			Destroy(original.gameObject);
 		
-		return b;
+		return replacement;
 	}
 	
 	
 	// Returns transform with same position and rotation
-	public static Transform swapPuppet(Transform a, Transform b)
+	public static Transform swapPuppet(Transform original, Transform replacement)
 	{	
 		Dictionary<Transform, Transform> transformSwaps = new Dictionary<Transform, Transform>();
 		Dictionary<Transform, string> pathMap = new Dictionary<Transform, string>();
 		List<Transform> queue = new List<Transform>();
 		
-		queue.Add(a);
-		pathMap[a] = string.Empty;
+		queue.Add(original);
+		pathMap[original] = string.Empty;
 		while(queue.Count > 0)
 		{
 			Transform t = queue[0];
-			// Direct children of a take no prefix because a's own path is empty; deeper nodes take
+			// Direct children of original take no prefix because its own path is empty; deeper nodes take
 			// their parent's path with a trailing slash.
-			string tparentpath = t.parent != null && pathMap.ContainsKey(t.parent) ? pathMap[t.parent] : string.Empty;
+			string parentPath = t.parent != null && pathMap.ContainsKey(t.parent) ? pathMap[t.parent] : string.Empty;
 			
-			foreach(Transform u in t)
+			foreach(Transform child in t)
 			{
-				pathMap[u] = pathMap[t]+u.name+"/";
-				queue.Add(u);
+				pathMap[child] = pathMap[t]+child.name+"/";
+				queue.Add(child);
 			}
 			
-			if(t != a)
+			if(t != original)
 			{
-				string childpath = tparentpath + t.name;
-				transformSwaps[t] = b.FindChild(childpath);
+				string childpath = parentPath + t.name;
+				transformSwaps[t] = replacement.FindChild(childpath);
 			}
 			else
 			{
-				transformSwaps[t] = b;
+				transformSwaps[t] = replacement;
 			}
 			
 			// Removes the first entry, which is t itself, so the loop ends once every node has
@@ -155,21 +155,21 @@ public class PuppetSwapper : MonoBehaviour
 			}
 		}
 		
-		b.position = a.position;
-		b.rotation = a.rotation;
+		replacement.position = original.position;
+		replacement.rotation = original.rotation;
 				
 		// Clips are only copied when both sides have an Animation; the new figure's own clip set
 		// is kept otherwise.
-		if(b.animation != null && a.animation != null)
+		if(replacement.animation != null && original.animation != null)
 		{
-			b.animation.playAutomatically = a.animation.playAutomatically;
-			foreach(AnimationState anim in a.animation)
+			replacement.animation.playAutomatically = original.animation.playAutomatically;
+			foreach(AnimationState anim in original.animation)
 			{
-				b.animation.AddClip(anim.clip, anim.clip.name);
+				replacement.animation.AddClip(anim.clip, anim.clip.name);
 			}
-			b.animation.clip = a.animation.clip;
+			replacement.animation.clip = original.animation.clip;
 		}
 		
-		return b;
+		return replacement;
 	}
 }
