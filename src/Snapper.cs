@@ -14,9 +14,8 @@ public class Snapper : MonoBehaviour {
             }
 
             var allSnappables = GameObject.FindGameObjectsWithTag( "Snappable" );
-            foreach ( Object snappable in allSnappables ) {
-                GameObject go = (GameObject) snappable;
-                Transform transform = go.transform;
+            foreach ( GameObject snappable in allSnappables ) {
+                Transform transform = snappable.transform;
 
                 // Any "Snappable" inside this collider's bounds takes this object's position and
                 // rotation.
