@@ -110,10 +110,10 @@ public class SoundView
                     string type = r.GetAttribute("Start");
                     string when = r.GetAttribute("Offset");
                     string nonRandom = r.GetAttribute("NonRandom");
-                    float wh = 0;
+                    float delay = 0;
                     // A missing or unparsable Offset leaves the delay at 0, which means play at
                     // once.
-                    Single.TryParse(when, out wh);
+                    Single.TryParse(when, out delay);
                     List<Clip> currentList = null;
                     // A missing Start attribute throws here; an unknown value leaves currentList
                     // null and fails at the Add below.
@@ -134,7 +134,7 @@ public class SoundView
                     {
                         Clip clip = new Clip();
                         clip.AudioClip = (AudioClip)sound;
-                        clip.When = wh;
+                        clip.When = delay;
                         if(nonRandom == null)
                         {
                             clip.nonRandom = false;
@@ -182,9 +182,9 @@ public class SoundView
             return;
         }
 
-        Fighter[] fighterz = new Fighter[] { this.model.protagonist, this.model.antagonist };
+        Fighter[] fighters = new Fighter[] { this.model.protagonist, this.model.antagonist };
 
-        foreach(Fighter fighter in fighterz)
+        foreach(Fighter fighter in fighters)
         {
             // Exact time equality catches only actions that began on this frame.
             if(fighter.currentAction!=null && fighter.currentAction.startTime == Time.time)
@@ -203,10 +203,10 @@ public class SoundView
                         // queues them instead.
                         if (c.When > 0)
                         {
-                            Clip clipz = new Clip();
-                            clipz.AudioClip = c.AudioClip;
-                            clipz.When = Time.time + c.When;
-                            PendingSounds.Add(clipz);
+                            Clip pending = new Clip();
+                            pending.AudioClip = c.AudioClip;
+                            pending.When = Time.time + c.When;
+                            PendingSounds.Add(pending);
                         }
                         else
                         {
@@ -223,10 +223,10 @@ public class SoundView
                     Clip c =  clips[UnityEngine.Random.Range(0, clips.Count)];
                     if (c.When > 0)
                     {
-                        Clip clipz = new Clip();
-                        clipz.AudioClip = c.AudioClip;
-                        clipz.When = Time.time + c.When;
-                        PendingSounds.Add(clipz);
+                        Clip pending = new Clip();
+                        pending.AudioClip = c.AudioClip;
+                        pending.When = Time.time + c.When;
+                        PendingSounds.Add(pending);
                     }
                     else
                     {
@@ -250,10 +250,10 @@ public class SoundView
                 {
                     if (c.nonRandom)
                     {
-						Clip clipz = new Clip();
-                        clipz.AudioClip = c.AudioClip;
-                        clipz.When = Time.time + c.When;
-                        PendingSounds.Add(clipz);
+						Clip pending = new Clip();
+                        pending.AudioClip = c.AudioClip;
+                        pending.When = Time.time + c.When;
+                        PendingSounds.Add(pending);
                     }
                     else
                     {
@@ -265,10 +265,10 @@ public class SoundView
                     Clip c = clips[UnityEngine.Random.Range(0, clips.Count)];
                     if (c.When > 0)
                     {
-                        Clip clipz = new Clip();
-                        clipz.AudioClip = c.AudioClip;
-                        clipz.When = Time.time + c.When;
-                        PendingSounds.Add(clipz);
+                        Clip pending = new Clip();
+                        pending.AudioClip = c.AudioClip;
+                        pending.When = Time.time + c.When;
+                        PendingSounds.Add(pending);
                     }
                     else
                     {
