@@ -71,9 +71,9 @@ public class Fighter {
 			_currencies.model[ tag ] = val;
 		}
 
-		int cnt = reader.ReadInt();
+		int deltaCount = reader.ReadInt();
 		transientSkillDeltas.Clear();
-		for(int i = 0; i < cnt; i++) {
+		for(int i = 0; i < deltaCount; i++) {
 			TransientSkillDelta tsd = new TransientSkillDelta(stream);
 			transientSkillDeltas.Add(tsd);
 		}
@@ -267,7 +267,7 @@ public class Model {
 	public Model() {
 		_wins = new Dictionary<Fighter, int>();
 		_successfulHits = new NotifyingList();
-		_successfulHits.Changed += new ChangedEventHandler(this.HitListChanged);
+		_successfulHits.Changed += this.HitListChanged;
 		changed = true;
 	}
 
@@ -452,8 +452,8 @@ public class Model {
 
 	public int GetTotalWins() {
 		int result = 0;
-		foreach (int t in wins.Values) {
-			result += t;
+		foreach (int winCount in wins.Values) {
+			result += winCount;
 		}
 		return result;
 	}
@@ -463,8 +463,7 @@ public class Model {
 			return false;
 		}
 		
-		bool retval;
-		retval = ((f.currentAction.state & ActionInstanceFlags.Instepping) == ActionInstanceFlags.Instepping);
+		bool retval = ((f.currentAction.state & ActionInstanceFlags.Instepping) == ActionInstanceFlags.Instepping);
 		retval |= ((f.currentAction.state & ActionInstanceFlags.Backstepping) == ActionInstanceFlags.Backstepping);
 		return retval;
 	}
@@ -748,7 +747,7 @@ public class NewGesture : Gesture {
 	}
 
 	private double RadianToDegree(double angle) {
-		return (angle * 180.0 / ((double)Math.PI));
+		return (angle * 180.0 / Math.PI);
 	}
 
 	private void MapDeltaToSymbol(Vector2 delta, StringBuilder builder) {
@@ -895,7 +894,7 @@ public class NewGesture : Gesture {
 			}
 		}
 
-		float halfScreen = (((float)Screen.width) / 2f);
+		float halfScreen = (Screen.width / 2f);
 
 		// Mine all touches
 		foreach (Touch t in Input.touches) {
