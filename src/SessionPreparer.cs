@@ -19,8 +19,8 @@ public class SessionPreparer : MonoBehaviour {
     public void goToItemShop() {
         // Drops any queued events so the shop is the only event that runs next.
         GameEvents.Singleton.Clear();
-        PointStoreEvent pse = new PointStoreEvent( GlobalModel.singleton.currencies );
-        GameEvents.Singleton.Add( pse );
+        PointStoreEvent storeEvent = new PointStoreEvent( GlobalModel.singleton.currencies );
+        GameEvents.Singleton.Add( storeEvent );
         // Starts the shop at once, reporting that no fight took place.
         GameEvents.Singleton.LaunchNextGameEvent( FightResults.DidNotFight );
     }
